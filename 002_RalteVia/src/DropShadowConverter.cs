@@ -1,0 +1,37 @@
+using System;
+using System.Windows.Data;
+using System.Windows.Media.Effects;
+
+namespace RalteVia
+{
+    [ValueConversion(typeof(QTPDropShadow), typeof(Effect))]
+    public class DropShadowConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, 
+            System.Globalization.CultureInfo culture)
+        {
+            Effect returnEffect = null;
+
+
+            QTPDropShadow shadow = value as QTPDropShadow;
+
+            if (shadow == null)
+                return null;
+
+            returnEffect = new DropShadowEffect()
+            {
+                ShadowDepth = shadow.ShadowDepth,
+                BlurRadius = shadow.BlurRadius,
+                Color = shadow.ShadowColor,
+            };                    
+
+            return returnEffect;       
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, 
+            System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}
