@@ -115,7 +115,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return "";
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource();
             return "";
         }
 

@@ -30,7 +30,7 @@ namespace RalteVia
                 _Event = value;
             }
         }
-        public List<QTPMacroAction> Actions { get; set; }
+        public List<QTPMacroAction> Actions { get; set; } = new List<QTPMacroAction>();
 
     }
 
