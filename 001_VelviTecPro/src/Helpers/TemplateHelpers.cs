@@ -443,7 +443,7 @@ namespace VelviTecPro.Helpers
                 RalteVia.DataSources.GenericDataSource DerivedGDS = OpenDataSource(GDS.FileName, TemplateToRefresh);
 
                 if (DerivedGDS == null)
-                    return;
+                    continue;
 
                 GDS.Parameter1 = DerivedGDS.Parameter1;
                 GDS.Parameter2 = DerivedGDS.Parameter2;
