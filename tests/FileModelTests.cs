@@ -12,6 +12,8 @@ using Xunit;
 
 namespace VelviTecPro.Tests
 {
+    // Tests that set Settings.Default share this collection, so they do not run in parallel.
+    [Collection("Settings")]
     public class FileModelTests
     {
         // Writes obj as SaveQTPProgram/SaveQTPObject do: XML (UTF-8 writer, so it starts with
