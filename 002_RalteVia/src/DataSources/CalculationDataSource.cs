@@ -30,6 +30,7 @@ namespace RalteVia.DataSources
 
         public string Parameter3 { get; private set; }
         public string Parameter4 { get; private set; }
+        public string Name { get; set; }
         public string DataSourceFileName { get; set; }
 
         public CalculationDataSource(ProcessSourceControlBuilderParametersDelegate builder, string parameter3, string parameter4,

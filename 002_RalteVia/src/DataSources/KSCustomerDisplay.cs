@@ -15,6 +15,7 @@ namespace RalteVia.DataSources
     {
         private readonly string _pathAndFileName;
 
+        public string Name { get; set; }
         public string DataSourceFileName { get; set; }
         public string LastDisplay { get; private set; }
         public bool IsKeystrokeOpen { get; private set; }

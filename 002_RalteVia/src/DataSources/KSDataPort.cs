@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace RalteVia.DataSources
 {
@@ -28,7 +29,7 @@ namespace RalteVia.DataSources
     /// </summary>
     public class KSDataPort : INotifyPropertyChanged
     {
-        private readonly Window _owner;
+        private readonly Dispatcher _dispatcher;
         private readonly string _pathAndFileName;
         private FileSystemWatcher _watcher;
 
@@ -47,7 +48,7 @@ namespace RalteVia.DataSources
 
         public KSDataPort(Window owner, string folder, string fileName)
         {
-            _owner = owner;
+            _dispatcher = owner.Dispatcher;
             _pathAndFileName = Path.Combine(folder ?? "", fileName ?? "");
             LastCheckPoint = "";
             LineItems = new ObservableCollection<KSDataPortLineItem>();
@@ -67,7 +68,7 @@ namespace RalteVia.DataSources
 
         private void File_Changed(object sender, FileSystemEventArgs e)
         {
-            _owner.Dispatcher.BeginInvoke(new Action(() => FillDataPortFromFile(false)));
+            _dispatcher.BeginInvoke(new Action(() => FillDataPortFromFile(false)));
         }
 
         /// <summary>

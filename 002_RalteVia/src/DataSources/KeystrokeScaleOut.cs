@@ -10,6 +10,7 @@ namespace RalteVia.DataSources
     {
         private readonly string _pathAndFileName;
 
+        public string Name { get; set; }
         public string DataSourceFileName { get; set; }
 
         public bool WaitingOnScale

@@ -37,6 +37,7 @@ namespace RalteVia.DataSources
         private double _secondsLeft;
         private int _secondsElapsed;
 
+        public string Name { get; set; }
         public string DataSourceFileName { get; set; }
         public string MasterStationIP { get; private set; }
         public List<Client> Clients { get; private set; }

@@ -20,6 +20,7 @@ namespace RalteVia.DataSources
         private readonly string _request;
         private SerialPort _port;
 
+        public string Name { get; set; }
         public string DataSourceFileName { get; set; }
         public string Parameters4 { get; private set; }
         public double Weight { get; private set; }
