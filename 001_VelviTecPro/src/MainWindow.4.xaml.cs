@@ -401,11 +401,8 @@ namespace VelviTecPro
                                             {
                                                 if (data != "")
                                                 {
-                                                    if (macroAction.RemoteIP.Substring(0, 2) != "=[")
-                                                    {
-                                                        ConnectToServer(data, macroAction.RemotePort);
-                                                        SendMessageToServer(MacroList, true);
-                                                    }
+                                                    ConnectToServer(data, macroAction.RemotePort);
+                                                    SendMessageToServer(MacroList, true);
                                                 }
                                             }
                                         }

@@ -661,9 +661,9 @@ namespace VelviTecPro
                 {
                     // find visualcontrol based on name
                    List<FrameworkElement> fe = qtpWIndow.FindElementByName(ControlNameToFind);
-                   if (fes != null)
+                   if (fe != null)
                     {
-                        foreach (FrameworkElement element in fes)
+                        foreach (FrameworkElement element in fe)
                         {
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
 
