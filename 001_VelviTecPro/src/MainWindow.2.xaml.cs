@@ -13,7 +13,6 @@ using System.Printing;
 using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using WindowsInput;
 using RalteVia;
 using RalteVia.DataSources;
 using AWC = Awesomium.Windows.Controls;

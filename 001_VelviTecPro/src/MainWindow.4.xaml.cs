@@ -17,7 +17,6 @@ using Awesomium;
 using mshtml;
 using System.IO.Pipes;
 using System.Reflection;
-using WindowsInput;
 using System.Printing.Interop;
 using System.Windows.Interop;
 using VelviTecPro.Properties;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using System.Management;
-using InputSimulatorStuff;
 using System.Windows.Media.Effects;
 using System.Data;
 using System.Data.SqlClient;
@@ -22,8 +21,6 @@ using System.Windows.Xps.Serialization;
 using System.Printing;
 
 using Microsoft.Win32;
-using QTPWindows;
-using XMLSerializers;
 using System.Linq;
 
 namespace VelviTecPro
@@ -63,17 +60,17 @@ namespace VelviTecPro
                 if (SourceControl.Orientation == "Horizontal")
                 {
                     double StepWidth = TestTarshWidth / SourceControl.ItemWidth;
-                    scrollDuration = StepWidth * SourceControl.ScrollDelay;
+                    scrollDuration = StepWidth * (double)SourceControl.ScrollDelay;
                 }
                 else
                 {
                     double StepCount = TestTarshHeight / SourceControl.ItemHeight;
-                    scrollDuration = StepCount * SourceControl.ScrollDelay;
+                    scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
             }
             else
             {
-                scrollDuration = SourceControl.ScrollDelay;
+                scrollDuration = (double)SourceControl.ScrollDelay;
             }
 
             double itemWidth = tItemWidth;
@@ -288,7 +285,7 @@ namespace VelviTecPro
                 VAni.From = TargetListBoxScrollViewer.VerticalOffset;
                 VAni.To = TargetListBoxScrollViewer.VerticalOffset;
 
-                VAni.Duration = new Duration(TimeSpan.FromMilliseconds(SourceControl.ScrollPauseDelay + scrollDuration));
+                VAni.Duration = new Duration(TimeSpan.FromMilliseconds((double)SourceControl.ScrollPauseDelay + scrollDuration));
 
                 sb.Children.Add(VAni);
                 Storyboard.SetTarget(VAni, TargetListBoxScrollViewer);
@@ -348,17 +345,17 @@ namespace VelviTecPro
                 if (SourceControl.Orientation == "Horizontal")
                 {
                     double StepWidth = TestTarshWidth / SourceControl.ItemWidth;
-                    scrollDuration = StepWidth * SourceControl.ScrollDelay;
+                    scrollDuration = StepWidth * (double)SourceControl.ScrollDelay;
                 }
                 else
                 {
                     double StepCount = TestTarshHeight / SourceControl.ItemHeight;
-                    scrollDuration = StepCount * SourceControl.ScrollDelay;
+                    scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
             }
             else
             {
-                scrollDuration = SourceControl.ScrollDelay;
+                scrollDuration = (double)SourceControl.ScrollDelay;
             }
 
             double itemHeight = SourceControl.ItemHeight;
@@ -543,7 +540,7 @@ namespace VelviTecPro
                 VAni.From = TargetListBoxScrollViewer.VerticalOffset;
                 VAni.To = TargetListBoxScrollViewer.VerticalOffset;
 
-                VAni.Duration = new Duration(TimeSpan.FromMilliseconds(SourceControl.ScrollPauseDelay + scrollDuration));
+                VAni.Duration = new Duration(TimeSpan.FromMilliseconds((double)SourceControl.ScrollPauseDelay + scrollDuration));
 
                 sb.Children.Add(VAni);
                 Storyboard.SetTarget(VAni, TargetListBoxScrollViewer);

@@ -17,7 +17,6 @@ using System.Windows.Interop;
 using System.Timers;
 
 using RalteVia;
-using VirtualInputCode;
 
 namespace VelviTecPro
 {

@@ -31,8 +31,6 @@ using Awesomium.Core;
 using Awesomium.Windows.Controls;
 
 // this makes it possible to use the InputSimulator Library
-using WindowsInput;
-using WindowsInput.Native;
 
 namespace VelviTecPro  {
     public partial class MainWindow : QTPWindow {
@@ -63,7 +61,7 @@ namespace VelviTecPro  {
             return VelviTecPro.Properties.Settings.Default.MediaFolder;
         }
 
-        private Binding CreateBinding(QTPControl ControlToBind, string BindingPath, IValueConverter Converter) {
+        private Binding CreateBinding(QTPControl ControlToBind, string BindingPath, IValueConverter Converter = null) {
             Binding ThisBinding = new Binding();
             ThisBinding.Source = ControlToBind;
             // PropertyChanged pushes each change to the source straight away instead of waiting

@@ -21,15 +21,8 @@ using System.Xml.Schema;
 using System.Xml.XPath;
 using Awesomium.Windows.Controls;
 using Awesomium.Core;
-using WPFSpark;
 using System.Windows.Xps.Packaging;
 using System.Printing;
-using InputSimulatorEx;
-using Shorts;
-using Transitionals;
-using Transitionals.Controls;
-using Transitionals.Transitions;
-using VelviTecPro.Globals;
 using RalteVia;
 
 namespace VelviTecPro

@@ -18,12 +18,7 @@ namespace VelviTecPro {
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using RalteVia;
-    using RalteVia.CustomControls;
     using RalteVia.DataSources;
-    using RalteVia.QTPCustomControls;
-    using RalteVia.Controls;
-    using VelviTecPro.CustomControls;
-    using WindowsInput;
     public partial class MainWindow : QTPWindow, System.Windows.Markup.IComponentConnector {
 
         #region DataView Functions

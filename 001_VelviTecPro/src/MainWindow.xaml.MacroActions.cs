@@ -13,13 +13,9 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Xml.Serialization;
 
-using WindowsInput;
 
 using RalteVia;
 using RalteVia.DataSources;
-using RalteVia.Snapshots;
-using RalteVia.Communications;
-using RalteVia.Controls;
 
 namespace VelviTecPro
 {

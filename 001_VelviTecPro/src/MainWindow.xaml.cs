@@ -21,15 +21,11 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using Transitionals;
-using Transitionals.Controls;
-using Transitionals.Transitions;
 using System.ComponentModel;
 using VelviTecPro.Dialogs;
 using RalteVia.DataSources;
 using System.Management;
 using RalteVia.Dialogs;
-using RalteVia.DataSources.POS;
 
 namespace VelviTecPro
 {
@@ -139,12 +135,6 @@ namespace VelviTecPro
 
         #endregion
 
-        #region Layout Elements
-
-        internal MainWindow MainApp;
-        internal TemplateViewer tvMainTemplate;
-
-        #endregion
 
 
         #region PInvoke Methods
