@@ -422,14 +422,14 @@ namespace VelviTecPro
                         if (LockVRatio)
                         {
                             CurrentWindow.Width = (TargetScreen.WorkingArea.Width / DeviceUnitsPerWPFUnitWidth) * (WindowWidth / 100d);
-                            double HToWFactor = NewTemplate.Rows / NewTemplate.Columns;
+                            double HToWFactor = (double)NewTemplate.Rows / NewTemplate.Columns;
                             CurrentWindow.Height = CurrentWindow.Width * HToWFactor;
 
                         }
                         else if (LockHRatio)
                         {
                             CurrentWindow.Height = (TargetScreen.WorkingArea.Height / DeviceUnitsPerWPFUnitHeight) * (WindowHeight / 100d);
-                            double WToHFactor = NewTemplate.Columns / NewTemplate.Rows;
+                            double WToHFactor = (double)NewTemplate.Columns / NewTemplate.Rows;
                             CurrentWindow.Width = CurrentWindow.Height * WToHFactor;
                         }
                         else
