@@ -123,23 +123,9 @@ namespace VelviTecPro
                 return;
             }
 
-            // DragMove throws unless the left mouse button is down, which is the case when the
-            // event came from media or a page load. The exception is swallowed so the macros still
-            // run.
             if (qTPControl.isDragHandle)
             {
-                try
-                {
-                    // Activate moves focus to this window, so the previous foreground window is
-                    // saved and given focus back after the drag.
-                    IntPtr switchMainLast = GetForegroundWindow();
-                    currentWindow.Activate();
-                    currentWindow.DragMove();
-                    SetForegroundWindow(switchMainLast);
-                }
-                catch (Exception)
-                {
-                }
+                DragTemplateWindow(currentWindow);
             }
 
             // This will get the exact actions that need to happen if they are defined in the control for the event being processed
@@ -441,19 +427,9 @@ namespace VelviTecPro
             }
 
             ///////////////////// Play Audio If Enabled
-            try
+            if (qTPControl.PlayClickSound)
             {
-                // The click sound plays only when the file exists and the control enables it. Any
-                // playback failure is ignored so it never stops the selection handling.
-                if (File.Exists(Settings.Default.ClickSound) && qTPControl.PlayClickSound)
-                {
-                    var player = new System.Media.SoundPlayer(Settings.Default.ClickSound);
-                    player.Play();
-                    player.Dispose();
-                }
-            }
-            catch (Exception)
-            {
+                PlayClickSoundFile();
             }
         }        
         #endregion

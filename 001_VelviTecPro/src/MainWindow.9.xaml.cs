@@ -58,18 +58,7 @@ namespace VelviTecPro
             }
 
             if (qTPControl.isDragHandle)
-            {
-                try
-                {
-                    IntPtr switchMainLast = GetForegroundWindow();
-                    currentWindow.Activate();
-                    currentWindow.DragMove();
-                    SetForegroundWindow(switchMainLast);
-                }
-                catch (Exception)
-                {
-                }
-            }
+                DragTemplateWindow(currentWindow);
 
             if (Settings.Default.ClickAnimation)
             {
@@ -85,9 +74,41 @@ namespace VelviTecPro
                 MyisMouseDown = false;
             }
 
+            if (qTPControl.PlayClickSound)
+                PlayClickSoundFile();
+
+            RunMacros(qTPControl.QTPMacroDefs, "Click", windowTagId, thisControlId);
+        }
+
+        /// <summary>
+        /// DragMove throws unless the left mouse button is down, which is not the case when the
+        /// event came from media or a page load. The exception is swallowed so the macros still
+        /// run. Activate moves focus to the window, so the previous foreground window is saved and
+        /// given focus back after the drag.
+        /// </summary>
+        private void DragTemplateWindow(QTPWindow window)
+        {
             try
             {
-                if (File.Exists(Settings.Default.ClickSound) && qTPControl.PlayClickSound)
+                IntPtr switchMainLast = GetForegroundWindow();
+                window.Activate();
+                window.DragMove();
+                SetForegroundWindow(switchMainLast);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Plays the click sound when its file exists. Any playback failure is ignored so it never
+        /// stops the click or selection handling.
+        /// </summary>
+        private void PlayClickSoundFile()
+        {
+            try
+            {
+                if (File.Exists(Settings.Default.ClickSound))
                 {
                     var player = new System.Media.SoundPlayer(Settings.Default.ClickSound);
                     player.Play();
@@ -97,8 +118,6 @@ namespace VelviTecPro
             catch (Exception)
             {
             }
-
-            RunMacros(qTPControl.QTPMacroDefs, "Click", windowTagId, thisControlId);
         }
 
         /// <summary>

@@ -198,20 +198,7 @@ namespace VelviTecPro
             e.Handled = true;
 
             //play a sound!
-            try
-            {
-                // The click sound plays only when the configured file exists. Any playback error
-                // is swallowed so it cannot interrupt the selection.
-                if (System.IO.File.Exists(VelviTecPro.Properties.Settings.Default.ClickSound))
-                {
-                    System.Media.SoundPlayer myClickSound = new System.Media.SoundPlayer(VelviTecPro.Properties.Settings.Default.ClickSound);
-                    myClickSound.Play();
-                    myClickSound.Dispose();
-                }
-            }
-            catch (Exception)
-            {
-            }
+            PlayClickSoundFile();
 
             // "CLICK" is matched case-insensitively. Clearing the selection lets the same entry be
             // picked again.
