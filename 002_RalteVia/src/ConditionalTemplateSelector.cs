@@ -79,8 +79,7 @@ namespace RalteVia
         }
 
         /// <summary>
-        /// Reads a column of a DataRowView, or a property of a KSDataPortLineItem (by reflection,
-        /// as ListItemIndexConverter does).
+        /// Reads a column of a DataRowView, or the property of that name of a KSDataPortLineItem.
         /// </summary>
         private static bool TryGetColumn(object item, string column, out object value)
         {
@@ -97,7 +96,7 @@ namespace RalteVia
                 return true;
             }
 
-            if (item.GetType().Name == "KSDataPortLineItem")
+            if (item is DataSources.KSDataPortLineItem)
             {
                 PropertyInfo property = item.GetType().GetProperty(column);
                 if (property == null)
