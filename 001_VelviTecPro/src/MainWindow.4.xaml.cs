@@ -351,25 +351,7 @@ namespace VelviTecPro
                                     // list is never visited by this loop and is sent as written.
                                     for (int i = 0; i < macroAction.Parameters.Count - 1; i++)
                                     {
-                                        // Only entries with exactly one ';' are substituted, and
-                                        // only the first resolved value is used. For example,
-                                        // "Item;=[DataGrid.Grid1.Name]" with "Widget" selected
-                                        // becomes "Item;Widget". A placeholder that resolves to
-                                        // nothing keeps its original text.
-                                        string[] splitVar = macroAction.Parameters[i].Split(new char[] { ';' });
-                                        if (splitVar != null && splitVar.Count() == 2)
-                                        {
-                                            // Get the source item if it is a control and replace the item
-                                            List<string> sitem = ConvertSourceControl(splitVar[1]);
-                                            if (sitem.Count > 0)
-                                            {
-                                                macroAction.Parameters[i] = splitVar[0] + ";" + sitem[0];
-                                            }
-                                            else
-                                            {
-                                                macroAction.Parameters[i] = splitVar[0] + ";" + splitVar[1];
-                                            }
-                                        }
+                                        macroAction.Parameters[i] = ResolveRemoteParameter(macroAction.Parameters[i]);
                                     }
 
                                     List<QTPMacroAction> MacroList = new List<QTPMacroAction>();

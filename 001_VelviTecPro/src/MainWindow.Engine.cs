@@ -20,7 +20,7 @@ namespace VelviTecPro
         /// <summary>
         /// Runs every action of the defs whose Event equals EventName, ignoring case. Each action
         /// runs here when its RemoteIP is empty, null or 0.0.0.0, and is otherwise sent to every
-        /// address RemoteIP resolves to, as runMacro does.
+        /// address RemoteIP resolves to, as runMacro does, as a copy with its parameters resolved here.
         /// </summary>
         private void RunMacros(List<QTPMacroDef> defs, string EventName, string WindowID, string ControlID)
         {
@@ -55,18 +55,44 @@ namespace VelviTecPro
                             foreach (string address in addresses)
                             {
                                 ConnectToServer(address, macroAction.RemotePort);
-                                SendMessageToServer(macroList, true);
+                                SendMessageToServer(WithResolvedParameters(macroAction), true);
                             }
                         }
                         else if (!macroAction.RemoteIP.StartsWith("=["))
                         {
                             // An unresolved placeholder never sends; anything else is an address.
                             ConnectToServer(macroAction.RemoteIP, macroAction.RemotePort);
-                            SendMessageToServer(macroList, true);
+                            SendMessageToServer(WithResolvedParameters(macroAction), true);
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A copy of the action, in a list of one, whose parameters carry this station's values
+        /// (ResolveRemoteParameter), so the template's own action resolves again next time.
+        /// </summary>
+        private List<QTPMacroAction> WithResolvedParameters(QTPMacroAction action)
+        {
+            List<QTPMacroAction> copy = (List<QTPMacroAction>)DeserializeActions(SerializeActions(new List<QTPMacroAction> { action }));
+            for (int i = 0; i < copy[0].Parameters.Count; i++)
+                copy[0].Parameters[i] = ResolveRemoteParameter(copy[0].Parameters[i]);
+            return copy;
+        }
+
+        /// <summary>
+        /// Only parameters of the form "name;source" with exactly two parts are rewritten, with
+        /// the first value the source resolves to: if ConvertSourceControl("X") returns ["5","7"],
+        /// then "Level;X" becomes "Level;5". A source that resolves to nothing keeps its text.
+        /// </summary>
+        private string ResolveRemoteParameter(string parameter)
+        {
+            string[] pArray = parameter.Split(';');
+            if (pArray.Length != 2)
+                return parameter;
+            List<string> needToSend = ConvertSourceControl(pArray[1]);
+            return needToSend.Count > 0 ? pArray[0] + ";" + needToSend[0] : parameter;
         }
 
         /// <summary>

@@ -133,23 +133,7 @@ namespace VelviTecPro
                                     //blow up the macroAction parameters
                                     for (int i = 0; i < myMacroAction.Parameters.Count - 1; i++)
                                     {
-                                        // Only parameters of the form "name;source" with exactly
-                                        // two parts are rewritten. If ConvertSourceControl("X")
-                                        // returns ["5","7"], then "Level;X" becomes "Level;5". If
-                                        // it returns nothing, the text is reassembled unchanged.
-                                        string[] pArray = myMacroAction.Parameters[i].Split(';');
-                                        if (pArray != null && pArray.Count() == 2)
-                                        {
-                                            List<string> needToSend = ConvertSourceControl(pArray[1]);
-                                            if (needToSend.Count > 0)
-                                            {
-                                                myMacroAction.Parameters[i] = pArray[0] + ";" + needToSend[0];
-                                            }
-                                            else
-                                            {
-                                                myMacroAction.Parameters[i] = pArray[0] + ";" + pArray[1];
-                                            }
-                                        }
+                                        myMacroAction.Parameters[i] = ResolveRemoteParameter(myMacroAction.Parameters[i]);
                                     }
                                     // SendMessageToServer and RunActions take a list, so each
                                     // action is wrapped in a list of one.
