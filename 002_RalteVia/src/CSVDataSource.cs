@@ -105,7 +105,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return "";
-            if ((int)_currentIndex <= ReturnTable.Rows.Count && ReturnTable.Rows.Count > 0)
+            if ((int)_currentIndex < ReturnTable.Rows.Count && ReturnTable.Rows.Count > 0)
                 return (ReturnTable.Rows[_currentIndex][FieldName].ToString());
             else
                 return "";
@@ -115,7 +115,8 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return "";
-            _ReturnTable = CreateCSVDataSource();
+            // A file that is briefly missing keeps the current table.
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             return "";
         }
 

@@ -1,8 +1,9 @@
 // Replacement for the LumenWorks CSV reader, which no registry serves: only the members that
-// CSVDataSource calls. The parsing is handed to the served Sylvan.Data.Csv package.
+// CSVDataSource calls. The parsing is handed to the served CsvHelper package, which trims the
+// spaces around unquoted fields and headers as the replaced reader does; quoted text keeps them.
 using System;
 using System.IO;
-using Sylvan.Data.Csv;
+using CsvHelper;
 
 namespace LumenWorks.Framework.IO.Csv
 {
@@ -14,18 +15,18 @@ namespace LumenWorks.Framework.IO.Csv
 
     public class CsvReader : IDisposable
     {
-        private readonly CsvDataReader _reader;
+        private readonly CsvHelper.CsvReader _reader;
         private readonly bool _hasHeaders;
         private bool _firstRecordPending;
 
         public CsvReader(TextReader reader, bool hasHeaders)
         {
             _hasHeaders = hasHeaders;
-            _reader = CsvDataReader.Create(reader, new CsvDataReaderOptions { HasHeaders = hasHeaders, Delimiter = ',', OwnsReader = true });
+            _reader = CsvHelper.CsvReader.Create(reader, new CsvReaderOptions { HasHeader = hasHeaders, Separator = ',', TrimWhitespace = true }, false);
             // Without headers the first record gives the field count, so it is read now and handed out first.
             if (!hasHeaders)
                 _firstRecordPending = ReadNonBlank();
-            FieldCount = _reader.FieldCount;
+            FieldCount = hasHeaders ? _reader.Headers.Count : _reader.FieldCount;
         }
 
         public MissingFieldAction MissingFieldAction { get; set; }
@@ -37,7 +38,7 @@ namespace LumenWorks.Framework.IO.Csv
         {
             string[] headers = new string[FieldCount];
             for (int i = 0; i < FieldCount; i++)
-                headers[i] = _hasHeaders ? _reader.GetName(i) : "";
+                headers[i] = _hasHeaders ? _reader.Headers[i] : "";
             return headers;
         }
 
@@ -55,7 +56,7 @@ namespace LumenWorks.Framework.IO.Csv
         {
             while (_reader.Read())
             {
-                if (_reader.RowFieldCount > 1 || _reader.GetString(0).Length > 0)
+                if (_reader.FieldCount > 1 || _reader.GetString(0).Length > 0)
                     return true;
             }
             return false;
@@ -65,7 +66,7 @@ namespace LumenWorks.Framework.IO.Csv
         {
             get
             {
-                if (field < _reader.RowFieldCount)
+                if (field < _reader.FieldCount)
                     return _reader.GetString(field);
                 if (MissingFieldAction == MissingFieldAction.ReplaceByEmpty)
                     return "";

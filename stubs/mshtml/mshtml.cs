@@ -1,6 +1,6 @@
 // Plain stand-in for the mshtml COM interop types (the browser's HTML document), which no registry
-// serves: only the members WebBrowserWindow uses. A Windows build references the real interop
-// assembly in its place; with this stand-in the document casts give null.
+// serves: only the members WebBrowserWindow uses. Every build uses it; its interfaces are not the
+// browser's COM interfaces, so the document casts give null and no script-error handler is injected.
 using System.Collections;
 
 namespace mshtml

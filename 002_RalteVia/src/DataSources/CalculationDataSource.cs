@@ -6,7 +6,7 @@ using System.Globalization;
 namespace RalteVia.DataSources
 {
     /// <summary>
-    /// Resolves each variable's source (a placeholder such as =[DataSource.x.qtpds.Column]) to its value;
+    /// Resolves each variable's source (a placeholder such as =[DataSource.\Programs\Till.Total]) to its value;
     /// the main window's ProcessSourceControlBuilderParameters. A name whose source gives nothing is left out.
     /// </summary>
     public delegate Dictionary<string, string> ProcessSourceControlBuilderParametersDelegate(Dictionary<string, string> sourceValues);
