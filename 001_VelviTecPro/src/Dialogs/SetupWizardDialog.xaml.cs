@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using VelviTecPro.Enums;
@@ -10,11 +12,15 @@ namespace VelviTecPro.Dialogs
 {
     /// <summary>
     /// The setup wizard (VelviTecPro.exe /W). Its DataContext is the QTPWizard the step pages
-    /// read; each move shows a new page for the current step. Cancel (IsCancel) writes nothing.
+    /// read; each step keeps its page, so Back and Next show the edits made on it. Cancel
+    /// (IsCancel) writes nothing.
     /// </summary>
     public partial class SetupWizardDialog : Window
     {
         private QTPWizard _wizard;
+        private ChooseTemplate_WizardStep _chooserPage;
+        private readonly Dictionary<QTPWizardStep, UserControl> _pages = new Dictionary<QTPWizardStep, UserControl>();
+        private UserControl _currentPage;
 
         public SetupWizardDialog()
         {
@@ -32,24 +38,49 @@ namespace VelviTecPro.Dialogs
         }
 
         /// <summary>
-        /// A new page on every move, so that its Loaded handler reads the step now current. SCS
-        /// steps have no page: only the heading shows.
+        /// Shows the current step's page. A step not shown yet gets a new page, whose Loaded
+        /// handler reads the step now current; a step shown before gets its page again. Pages
+        /// stay loaded, only hidden, so the chooser's Loaded handler does not select the saved
+        /// default again and rebuild the steps. The chooser rebuilds its own step, so its one page
+        /// is kept apart. SCS steps have no page: only the heading shows.
         /// </summary>
         private void ShowCurrentStep()
         {
             QTPWizardStep step = _wizard.CurrentStep;
             StepHeader.Text = step.Description ?? (step.DataSource != null ? step.DataSource.Description : null);
 
-            switch (step.StepType)
+            // The pages of steps that the chooser has replaced go.
+            foreach (QTPWizardStep gone in _pages.Keys.Where(s => !_wizard.WizardSteps.Contains(s)).ToList())
             {
-                case WizardEnums.WizardStepType.ChooseTemplate: StepHost.Content = new ChooseTemplate_WizardStep(); break;
-                case WizardEnums.WizardStepType.PROG: StepHost.Content = new Program_WizardStep(); break;
-                case WizardEnums.WizardStepType.CSV: StepHost.Content = new CSV_WizardStep(); break;
-                case WizardEnums.WizardStepType.KSDP: StepHost.Content = new KSDataPort_WizardStep(); break;
-                case WizardEnums.WizardStepType.FLDR: StepHost.Content = new FolderDataSource_WizardStep(); break;
-                case WizardEnums.WizardStepType.KSCD: StepHost.Content = new KSCustomerDisplay_WizardStep(); break;
-                case WizardEnums.WizardStepType.Finish: StepHost.Content = new Finish_WizardStep(); break;
-                default: StepHost.Content = null; break;
+                StepHost.Children.Remove(_pages[gone]);
+                _pages.Remove(gone);
+            }
+
+            if (step.StepType == WizardEnums.WizardStepType.ChooseTemplate)
+                _currentPage = _chooserPage ?? (_chooserPage = new ChooseTemplate_WizardStep());
+            else if (!_pages.TryGetValue(step, out _currentPage))
+            {
+                switch (step.StepType)
+                {
+                    case WizardEnums.WizardStepType.PROG: _currentPage = new Program_WizardStep(); break;
+                    case WizardEnums.WizardStepType.CSV: _currentPage = new CSV_WizardStep(); break;
+                    case WizardEnums.WizardStepType.KSDP: _currentPage = new KSDataPort_WizardStep(); break;
+                    case WizardEnums.WizardStepType.FLDR: _currentPage = new FolderDataSource_WizardStep(); break;
+                    case WizardEnums.WizardStepType.KSCD: _currentPage = new KSCustomerDisplay_WizardStep(); break;
+                    case WizardEnums.WizardStepType.Finish: _currentPage = new Finish_WizardStep(); break;
+                    default: _currentPage = null; break;
+                }
+                if (_currentPage != null)
+                    _pages[step] = _currentPage;
+            }
+
+            foreach (UIElement page in StepHost.Children)
+                page.Visibility = Visibility.Collapsed;
+            if (_currentPage != null)
+            {
+                _currentPage.Visibility = Visibility.Visible;
+                if (!StepHost.Children.Contains(_currentPage))
+                    StepHost.Children.Add(_currentPage);
             }
 
             UpdateButtons();
@@ -98,7 +129,7 @@ namespace VelviTecPro.Dialogs
                     TemplateHelpers.SaveQTPObject(TemplateHelpers.ConvertProgramFolder(step.DataSource.FileName), step.DataSource);
             }
 
-            Finish_WizardStep finishPage = StepHost.Content as Finish_WizardStep;
+            Finish_WizardStep finishPage = _currentPage as Finish_WizardStep;
             bool openTemplate = finishPage != null && finishPage.checkbox.IsChecked == true;
             MainWindow owner = Owner as MainWindow;
 

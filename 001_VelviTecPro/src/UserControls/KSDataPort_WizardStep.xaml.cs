@@ -52,7 +52,6 @@ namespace VelviTecPro.UserControls
             if (fileDialog.ShowDialog() == true)
             {
                 _wizard.CurrentStep.DataSource.PathAndFileName = fileDialog.FileName;
-                // The TextBox has no binding, so its text is set here after each pick.
                 KSDP_Source.Text = _wizard.CurrentStep.DataSource.PathAndFileName;
             }
         }
