@@ -50,19 +50,20 @@ namespace VelviTecPro
                     else
                     {
                         List<string> addresses = ConvertSourceControl(macroAction.RemoteIP);
+                        List<QTPMacroAction> resolved = WithResolvedParameters(macroAction);
                         if (addresses != null && addresses.Count > 0)
                         {
                             foreach (string address in addresses)
                             {
                                 ConnectToServer(address, macroAction.RemotePort);
-                                SendMessageToServer(WithResolvedParameters(macroAction), true);
+                                SendMessageToServer(resolved, true);
                             }
                         }
                         else if (!macroAction.RemoteIP.StartsWith("=["))
                         {
                             // An unresolved placeholder never sends; anything else is an address.
                             ConnectToServer(macroAction.RemoteIP, macroAction.RemotePort);
-                            SendMessageToServer(WithResolvedParameters(macroAction), true);
+                            SendMessageToServer(resolved, true);
                         }
                     }
                 }
