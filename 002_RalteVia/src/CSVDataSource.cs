@@ -48,7 +48,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return;
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             if (ReturnTable.Rows.Count == 0)
                 return;
             _currentIndex = 0;
@@ -58,7 +58,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return;
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             if (ReturnTable.Rows.Count == 0)
                 return;
             _currentIndex = ReturnTable.Rows.Count - 1;
@@ -68,7 +68,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return;
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             if (ReturnTable.Rows.Count == 0)
                 return;
             if (_currentIndex < ReturnTable.Rows.Count - 1)
@@ -81,7 +81,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return;
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             if (ReturnTable.Rows.Count == 0)
                 return;
             if (_currentIndex > 0)
@@ -94,7 +94,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return;
-            CreateCSVDataSource();
+            _ReturnTable = CreateCSVDataSource() ?? _ReturnTable;
             if (ReturnTable.Rows.Count == 0)
                 return;
             Random rd = new Random();
@@ -159,7 +159,8 @@ namespace RalteVia
                             {
                                 columnName = "Column" + i.ToString();
                             }
-                            columnName = headers[i];
+                            else
+                                columnName = headers[i];
 
                             table.Columns.Add(columnName, typeof(string));
                         }

@@ -40,7 +40,7 @@ namespace RalteVia
             public string Name { get; set; }
             public string Directory { get; set; }
             public string Extension { get; set; }
-            public int Size { get; set; }
+            public long Size { get; set; }
             public DateTime CreationTime { get; set; }
             public DateTime LastAccessTime { get; set; }
             public DateTime LastWriteTime { get; set; }
@@ -161,7 +161,7 @@ namespace RalteVia
                             fi.Name = f.Name;
                             fi.Directory = f.DirectoryName;
                             fi.Extension = f.Extension;
-                            fi.Size = (int)f.Length;
+                            fi.Size = f.Length;
                             fi.CreationTime = f.CreationTime;
                             fi.LastAccessTime = f.LastAccessTime;
                             fi.LastWriteTime = f.LastWriteTime;
@@ -186,7 +186,7 @@ namespace RalteVia
                                 fi.Name = f.Name;
                                 fi.Directory = f.DirectoryName;
                                 fi.Extension = f.Extension;
-                                fi.Size = (int)f.Length;
+                                fi.Size = f.Length;
                                 fi.CreationTime = f.CreationTime;
                                 fi.LastAccessTime = f.LastAccessTime;
                                 fi.LastWriteTime = f.LastWriteTime;
@@ -211,7 +211,7 @@ namespace RalteVia
                                 fi.Name = f.Name;
                                 fi.Directory = f.DirectoryName;
                                 fi.Extension = f.Extension;
-                                fi.Size = (int)f.Length;
+                                fi.Size = f.Length;
                                 fi.CreationTime = f.CreationTime;
                                 fi.LastAccessTime = f.LastAccessTime;
                                 fi.LastWriteTime = f.LastWriteTime;
@@ -241,7 +241,7 @@ namespace RalteVia
                                 fi.Name = f.Name;
                                 fi.Directory = f.DirectoryName;
                                 fi.Extension = f.Extension;
-                                fi.Size = (int)f.Length;
+                                fi.Size = f.Length;
                                 fi.CreationTime = f.CreationTime;
                                 fi.LastAccessTime = f.LastAccessTime;
                                 fi.LastWriteTime = f.LastWriteTime;
@@ -255,7 +255,7 @@ namespace RalteVia
                         return;
                 }
             }
-            if (_currentIndex > (int)FileItems.Count)
+            if (_currentIndex >= (int)FileItems.Count)
                 _currentIndex = 0;
         }
         #endregion File lists

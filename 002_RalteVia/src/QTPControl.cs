@@ -1479,7 +1479,7 @@ namespace RalteVia
         }
 
         string _datetimeType = "";
-        [DefaultValue("HeaderText")]
+        [DefaultValue("")]
         public string DatetimeType
         {
             get { return _datetimeType; }

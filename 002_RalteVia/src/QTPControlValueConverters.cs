@@ -97,9 +97,9 @@ namespace RalteVia
             FrameworkElement fe = value as FrameworkElement;
             object obj = fe.DataContext;
 
-            if (obj.GetType() == typeof(KSDataPortLineItem))
+            if (obj?.GetType() == typeof(KSDataPortLineItem))
                 OrderDetail = obj as KSDataPortLineItem;
-            else if (obj.GetType() == typeof(DataRowView))
+            else if (obj?.GetType() == typeof(DataRowView))
                 OrderDetail = obj as DataRowView;
 
             List<object> args = parameter as List<object>;
@@ -132,12 +132,12 @@ namespace RalteVia
                 else
                     return calNew.Result;
             }
-            else if (OrderDetail.GetType() == typeof(DataRowView))
+            else if (OrderDetail?.GetType() == typeof(DataRowView))
             {
                 DataRowView drv = (DataRowView)OrderDetail;
                 return drv.Row[ctr.DataPath];
             }
-            else if (OrderDetail.GetType() == typeof(KSDataPortLineItem))
+            else if (OrderDetail?.GetType() == typeof(KSDataPortLineItem))
             {
                 KSDataPortLineItem item = (KSDataPortLineItem)OrderDetail;
 
