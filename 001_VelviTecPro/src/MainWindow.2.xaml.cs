@@ -93,10 +93,10 @@ namespace VelviTecPro
                     // In "Close" mode this call works as a toggle for owned windows. Every owned
                     // window showing this file is closed and the method returns without reopening
                     // it. The main window only gets its Close macros run, and then the template is
-                    // loaded into it again.
+                    // loaded into it again; for a primary load they have already run above.
                     List<QTPWindow> WindowsToClose = new List<QTPWindow>();
 
-                    if (MainApp.QTPTemplate.FileName == NewTemplate.FileName)
+                    if (!isPrimary && MainApp.QTPTemplate.FileName == NewTemplate.FileName)
                     {
                         RunMacros(MainApp.QTPTemplate.QTPMacroDefs, "Close", "0", "0");
                     }
@@ -732,7 +732,7 @@ namespace VelviTecPro
             BackgroundPath.Fill = BackgroundFill;
 
             //add in any exclude regions
-            List<QTPControl> ExcludeRegion = TargetTemplate.QTPControls.FindAll(qtpc => qtpc.Type.ToUpper() == "EXCLUDEWINDOW");
+            List<QTPControl> ExcludeRegion = TargetTemplate.QTPControls == null ? new List<QTPControl>() : TargetTemplate.QTPControls.FindAll(qtpc => qtpc.Type.ToUpper() == "EXCLUDEWINDOW");
 
             RectangleGeometry rgMain = new RectangleGeometry();
             rgMain.Rect = new Rect(0, 0, TargetTemplate.Columns * 100, TargetTemplate.Rows * 100);

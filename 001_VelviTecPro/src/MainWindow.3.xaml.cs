@@ -525,35 +525,35 @@ namespace VelviTecPro
                         // Add Child to Parent
                         AddFEFromControl(QTPWindowTag, thisChildCanvas, thischild, TargetTemplate);
                     }
-                    //Load Macros
-                    if (thisTemplate.QTPMacroDefs != null && thisTemplate.QTPMacroDefs.Count > 0)
+                }
+                //Load Macros
+                if (thisTemplate.QTPMacroDefs != null && thisTemplate.QTPMacroDefs.Count > 0)
+                {
+                    NextWindowID.ToString();
+                }
+                //Load Timers
+                if (thisTemplate.QTPTimers != null && thisTemplate.QTPTimers.Count > 0)
+                {
+                    foreach (QTPTimer thisTimer in thisTemplate.QTPTimers)
                     {
-                        NextWindowID.ToString();
-                    }
-                    //Load Timers
-                    if (thisTemplate.QTPTimers != null && thisTemplate.QTPTimers.Count > 0)
-                    {
-                        foreach (QTPTimer thisTimer in thisTemplate.QTPTimers)
+                        DispatcherTimer thisDispatcherTimer = new DispatcherTimer();
+                        // Every timer shares one Tick handler, and the Tag holding the timer
+                        // name is what tells them apart.
+                        thisDispatcherTimer.Tag = thisTimer.Name;
+                        thisDispatcherTimer.Tick += NewTimer_Tick;
+                        thisDispatcherTimer.Interval = thisTimer.Interval;
+                        // Timers without AutoStart are created stopped but still registered in
+                        // both lists. The two lists grow in step, one DispatcherTimer for each
+                        // QTPTimer.
+                        if (thisTimer.AutoStart)
                         {
-                            DispatcherTimer thisDispatcherTimer = new DispatcherTimer();
-                            // Every timer shares one Tick handler, and the Tag holding the timer
-                            // name is what tells them apart.
-                            thisDispatcherTimer.Tag = thisTimer.Name;
-                            thisDispatcherTimer.Tick += NewTimer_Tick;
-                            thisDispatcherTimer.Interval = thisTimer.Interval;
-                            // Timers without AutoStart are created stopped but still registered in
-                            // both lists. The two lists grow in step, one DispatcherTimer for each
-                            // QTPTimer.
-                            if (thisTimer.AutoStart)
-                            {
-                                thisTimer.ActualRepeatCount = 0;
-                                thisDispatcherTimer.Start();
-                            }
-                            if (DispatcherTimers == null) { DispatcherTimers = new List<DispatcherTimer>(); }
-                            DispatcherTimers.Add(thisDispatcherTimer);
-                            if (QTPTimers == null) { QTPTimers = new List<QTPTimer>(); }
-                            QTPTimers.Add(thisTimer);
+                            thisTimer.ActualRepeatCount = 0;
+                            thisDispatcherTimer.Start();
                         }
+                        if (DispatcherTimers == null) { DispatcherTimers = new List<DispatcherTimer>(); }
+                        DispatcherTimers.Add(thisDispatcherTimer);
+                        if (QTPTimers == null) { QTPTimers = new List<QTPTimer>(); }
+                        QTPTimers.Add(thisTimer);
                     }
                 }
                 Binding thisTVBGBinding = CreateBinding(thisControl, "Background", new QTPColorConverter(GetMediaFolder()));
@@ -1393,12 +1393,13 @@ namespace VelviTecPro
             {
                 foreach (QTPMacroDef thisMacro in thisControl.QTPMacroDefs)
                 {
-                    // Each Click macro subscribes both handlers again, and isDragHandle adds the
-                    // mouse handler once more. Duplicates therefore run the handler more than once
-                    // for each press.
+                    // Each handler is removed before it is added, so a drag handle or several Click
+                    // macros still leave one subscription and one run for each press.
                     if (thisMacro.Event == "Click")
                     {
+                        thisFrameworkElement.PreviewMouseLeftButtonDown -= thisFE_PreviewMouseLeftButtonDown;
                         thisFrameworkElement.PreviewMouseLeftButtonDown += thisFE_PreviewMouseLeftButtonDown; // Wpf simulates Mouse, need both here
+                        thisFrameworkElement.PreviewTouchDown -= thisFE_TouchDown;
                         thisFrameworkElement.PreviewTouchDown += thisFE_TouchDown;
                     }
                 }

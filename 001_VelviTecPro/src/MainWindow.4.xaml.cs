@@ -347,9 +347,9 @@ namespace VelviTecPro
                             {
                                 if (macroAction.RemoteIP != null && macroAction.RemoteIP != "" && macroAction.RemotePort != null && macroAction.RemotePort != "")
                                 {
-                                    // Parameters are "name;value" pairs. The last parameter in the
-                                    // list is never visited by this loop and is sent as written.
-                                    for (int i = 0; i < macroAction.Parameters.Count - 1; i++)
+                                    // Parameters are "name;value" pairs, each resolved here before
+                                    // it is sent.
+                                    for (int i = 0; i < macroAction.Parameters.Count; i++)
                                     {
                                         macroAction.Parameters[i] = ResolveRemoteParameter(macroAction.Parameters[i]);
                                     }
@@ -592,6 +592,12 @@ namespace VelviTecPro
                                             // The property name must match a public property of
                                             // KSDataPortLineItem exactly, including case.
                                             var prop = item.GetType().GetProperty(property);
+                                            // If the property doesn't exist in the class then just report the keyword
+                                            if (prop == null)
+                                            {
+                                                result.Add(StringToParse);
+                                                return result;
+                                            }
                                             if (tString != "")
                                             {
                                                 result.Add(string.Format(tString, prop.GetValue(item, null)));
@@ -623,7 +629,7 @@ namespace VelviTecPro
                                             }
                                             else
                                             {
-                                                result.Add(string.Format(tString, item.Row[property].ToString()));
+                                                result.Add(string.Format(tString, item.Row[property]));
                                             }
                                         }
                                     }
@@ -791,9 +797,10 @@ namespace VelviTecPro
                                         }
                                         else
                                         {
-                                            // format is the fourth part of the placeholder,
-                                            // applied as a string.Format pattern to Result.
-                                            result.Add(string.Format(format, calculationDataSource.Result));
+                                            // tString is the fourth part of the placeholder with
+                                            // escaped dots restored, applied as a string.Format
+                                            // pattern to Result.
+                                            result.Add(string.Format(tString, calculationDataSource.Result));
                                         }
                                     }
                                     else if (property.ToUpper() == "CALCULATION")

@@ -777,6 +777,7 @@ namespace VelviTecPro
                             // The message shows the second Tag part, which may differ from the
                             // name that was searched for.
                             ShowMessage("Cannot find Source Control : " + lb.Tag.ToString().Split(';')[1]);
+                            continue;
                         }
 
                         // Scrollbars

@@ -581,7 +581,7 @@ namespace VelviTecPro
             {
                 MyStopStoryBoard.Stop();
                 object TagData = MyStopStoryBoard.GetValue(FrameworkElement.TagProperty);
-                Storyboard NewSB = (Storyboard)this.FindResource(TagData.ToString());
+                Storyboard NewSB = (Storyboard)this.TryFindResource(TagData.ToString());
                 if (NewSB != null)
                 {
                     // Removing the stored storyboard frees its tag key, so the next
@@ -699,7 +699,7 @@ namespace VelviTecPro
                     * SystemUpTime - the Last input time
                     * should be self-explanatory
                     */
-                uint dwIdleTime = (Convert.ToUInt32(Environment.TickCount) - lastInPut.dwTime);
+                uint dwIdleTime = (unchecked((uint)Environment.TickCount) - lastInPut.dwTime);
                 // for checking if time expired
                 int interval = VelviTecPro.Properties.Settings.Default.IdleTime * 1000;
 
@@ -736,11 +736,13 @@ namespace VelviTecPro
             {
                 return;
             }
-            foreach (QTPControl thisControl in DateTimeControls)
+            // A copy is walked, so null entries can be removed from the list on the way.
+            foreach (QTPControl thisControl in DateTimeControls.ToList())
             {
                 if (thisControl == null)
                 {
                     DateTimeControls.Remove(thisControl);
+                    continue;
                 }
                 // Access DateTime Property to Update Any Time/Date Objects that have not been executed
                 // by the button methods.

@@ -157,9 +157,24 @@ namespace VelviTecPro
                 // must run before line 157 replaces that source. Otherwise the Close macros of the
                 // new template would run instead.
                 QTPTemplate t = QTPTemplateFromFileName(ConvertTemplateFolder(ctrl.TemplateViewerSource));
-                if (t.QTPMacroDefs != null && t.QTPMacroDefs.Count > 0)
+                if (t != null && t.QTPMacroDefs != null && t.QTPMacroDefs.Count > 0)
                 {
                     this.RunMacros(t.QTPMacroDefs, "Close", "0", "0");
+                }
+                // The outgoing template's timers are stopped and removed from both lists, as
+                // Delete Timer does, so they stop ticking and name lookups reach the new ones.
+                if (t != null && t.QTPTimers != null && DispatcherTimers != null && QTPTimers != null)
+                {
+                    foreach (QTPTimer oldTimer in t.QTPTimers)
+                    {
+                        DispatcherTimer oldDispatcherTimer = DispatcherTimers.Find(dpt => dpt.Tag.ToString() == oldTimer.Name);
+                        if (oldDispatcherTimer != null)
+                        {
+                            oldDispatcherTimer.Stop();
+                            DispatcherTimers.Remove(oldDispatcherTimer);
+                        }
+                        QTPTimers.Remove(QTPTimers.Find(qtpt => qtpt.Name == oldTimer.Name));
+                    }
                 }
 
                 ctrl.TemplateViewerSource = this.ConvertSourceControl(Action.Parameters[1].Split(new char[] { ';' })[1])[0];
@@ -576,8 +591,9 @@ namespace VelviTecPro
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
                             // Ids are matched case-insensitively by upper-casing both sides, and
                             // Find returns only the first match.
-                            WebBrowserWindow title = webBrowserControls.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                            title.ChangeURL(stream[0]);
+                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            if (title != null)
+                                title.ChangeURL(stream[0]);
                         }
                     }
                 }
@@ -607,8 +623,9 @@ namespace VelviTecPro
                     QTPWindow qtpWIndow = this.FindQTPWindowByTag(fe.Tag.ToString().Split(new char[] { ';' })[0]);
 
                     List<WebBrowserWindow> webBrowserControls = qtpWIndow.WebBrowserChildren;
-                    WebBrowserWindow title = webBrowserControls.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                    title.MyNavigateToString(stream[0]);
+                    WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                    if (title != null)
+                        title.MyNavigateToString(stream[0]);
                 }
                 }
             }
@@ -627,8 +644,9 @@ namespace VelviTecPro
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
 
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
-                            WebBrowserWindow title = webBrowserControls.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                            title.MyNavigateToString(stream[0]);
+                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            if (title != null)
+                                title.MyNavigateToString(stream[0]);
                         }
                     }
                 }
@@ -668,7 +686,7 @@ namespace VelviTecPro
 
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
 
-                            WebBrowserWindow title = webBrowserControls.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
 
                             // A missing browser shows a message and returns, which skips any
                             // elements and windows not yet visited.

@@ -162,6 +162,8 @@ namespace VelviTecPro  {
             GenericDataSource RefreshedDataSource = new GenericDataSource();
             foreach (GenericDataSource ThisDataSource in TemplateToRefresh.GenericDataSources) {
                 RefreshedDataSource = OpenDataSource(ThisDataSource.FileName);
+                if (RefreshedDataSource == null)
+                    continue;
                 // The settings in the data source file overwrite the copy saved in the template.
                 // FileName, MacroDefs and the CSV column settings stay as the template stored
                 // them.
@@ -196,11 +198,11 @@ namespace VelviTecPro  {
                 string contents = null;
 
                 contents = re.ReadToEnd();
+                re.Close();
+                re.Dispose();
 
                 // Template files hold encrypted text that decrypts to the XML form of QTPTemplate.
                 ThisTemplate = (QTPTemplate)DeserializeQTTemplate(QTPFileOps.Decrypt(contents));
-                re.Close();
-                re.Dispose();
 
                 RefreshDataSources(ThisTemplate);
 
@@ -289,10 +291,10 @@ namespace VelviTecPro  {
             System.IO.StreamReader re = File.OpenText(FileName);
             string contents = null;
             contents = re.ReadToEnd();
-
-            ThisQTPProgram = (QTPProgram)DeserializeQTPProgram(QTPFileOps.Decrypt(contents));
             re.Close();
             re.Dispose();
+
+            ThisQTPProgram = (QTPProgram)DeserializeQTPProgram(QTPFileOps.Decrypt(contents));
             return ThisQTPProgram;
         }
 
@@ -389,7 +391,7 @@ namespace VelviTecPro  {
 
             // The template's cached entry is reused. Only a file not yet listed is opened and then
             // added, so later bindings to the same file skip the open.
-            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources.Find(gds => gds.FileName == DataSourceFileName);
+            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources?.Find(gds => gds.FileName == DataSourceFileName);
 
             if (thisDataSource == null) {
                 thisDataSource = OpenDataSource(DataSourceFileName);
@@ -522,7 +524,7 @@ namespace VelviTecPro  {
             // The first ';'-separated part of the control's Tag is its window tag.
             QTPWindow ThisQTPWindow = FindQTPWindowByTag(targetControl.Tag.ToString().Split(';')[0]);
 
-            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources.Find(gds => gds.FileName == targetDataSourceID);
+            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources?.Find(gds => gds.FileName == targetDataSourceID);
 
             // This always reopens the file, even when the template already lists it. The template
             // gains an entry only when none with that file name exists.
@@ -580,7 +582,7 @@ namespace VelviTecPro  {
             // controls.
             if ((ThisQTPWindow == null) || (ThisQTPWindow.QTPTemplate == null) || ThisQTPWindow.QTPTemplate.QTPControls.Count == 0) { return; }
 
-            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources.Find(gds => gds.FileName == targetDataSourceID);
+            GenericDataSource thisDataSource = ThisQTPWindow.QTPTemplate.GenericDataSources?.Find(gds => gds.FileName == targetDataSourceID);
 
                 // As with the grid, the file is reopened every time and the template entry is only
                 // added once.

@@ -88,16 +88,16 @@ namespace VelviTecPro
         /// </summary>
         private void DragTemplateWindow(QTPWindow window)
         {
+            IntPtr switchMainLast = GetForegroundWindow();
             try
             {
-                IntPtr switchMainLast = GetForegroundWindow();
                 window.Activate();
                 window.DragMove();
-                SetForegroundWindow(switchMainLast);
             }
             catch (Exception)
             {
             }
+            SetForegroundWindow(switchMainLast);
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace VelviTecPro
                                 if (myMacroAction.RemoteIP != null && myMacroAction.RemoteIP != "" && myMacroAction.RemotePort != null && myMacroAction.RemotePort != "")
                                 {
                                     //blow up the macroAction parameters
-                                    for (int i = 0; i < myMacroAction.Parameters.Count - 1; i++)
+                                    for (int i = 0; i < myMacroAction.Parameters.Count; i++)
                                     {
                                         myMacroAction.Parameters[i] = ResolveRemoteParameter(myMacroAction.Parameters[i]);
                                     }

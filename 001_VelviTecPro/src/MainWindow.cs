@@ -271,16 +271,20 @@ namespace VelviTecPro {
                 }
 
                 QTPWindow ownerWindow = CurrentWindow.Owner as QTPWindow;
-                // Without an owner that has template controls, the move ends here with no message.
-                if (ownerWindow == null || ownerWindow.QTPTemplate == null || ownerWindow.QTPTemplate.QTPControls == null || ownerWindow.QTPTemplate.QTPControls.Count == 0) return;
-                controlList = this.FindQTPControlsByName(ProgramWindowName);
-                foreach (QTPWindow ownedWindow in CurrentWindow.Owner.OwnedWindows) {
+                // The owner's windows are searched only when the owned windows found nothing.
+                // Without an owner that has template controls, the move then ends here with no
+                // message.
+                if (controlList == null || controlList.Count == 0) {
+                    if (ownerWindow == null || ownerWindow.QTPTemplate == null || ownerWindow.QTPTemplate.QTPControls == null || ownerWindow.QTPTemplate.QTPControls.Count == 0) return;
                     controlList = this.FindQTPControlsByName(ProgramWindowName);
-                    if (controlList != null && controlList.Count > 0) {
-                        theseMonitors = ownedWindow.DefaultMonitor;
-                        Double thisWidth = ownedWindow.CanvasWidthX;
-                        Double thisHeight = ownedWindow.CanvasHeightX;
-                        break;
+                    foreach (QTPWindow ownedWindow in CurrentWindow.Owner.OwnedWindows) {
+                        controlList = this.FindQTPControlsByName(ProgramWindowName);
+                        if (controlList != null && controlList.Count > 0) {
+                            theseMonitors = ownedWindow.DefaultMonitor;
+                            Double thisWidth = ownedWindow.CanvasWidthX;
+                            Double thisHeight = ownedWindow.CanvasHeightX;
+                            break;
+                        }
                     }
                 }
             }
@@ -326,13 +330,14 @@ namespace VelviTecPro {
                 // decimal integer from the first line of KSTempFilePath. An empty file gives a
                 // null line, which Convert.ToInt32 turns into 0, so the zero-handle check below
                 // ends the move. Text that is not a number throws FormatException out of this
-                // method.
+                // method, after the file is closed.
                 if (File.Exists(thisProgram.KSTempFilePath)) {
                     var mStreamFilePath = thisProgram.KSTempFilePath;
                     StreamReader mStream = new StreamReader(mStreamFilePath);
-                    TopWindow = new IntPtr(Convert.ToInt32(mStream.ReadLine()));
+                    string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
+                    TopWindow = new IntPtr(Convert.ToInt32(mHandleText));
                 }
                 else
                 {
@@ -347,8 +352,8 @@ namespace VelviTecPro {
             // before SetWindowPos sets its bounds.
             ShowWindow(TopWindow, 9);
             SetForegroundWindow(TopWindow);            
-            if (CurrentWindow.DefaultMonitor > System.Windows.Forms.Screen.AllScreens.Length) {
-                MessageBox.Show("Invalid Monitor : " + CurrentWindow.DefaultMonitor); 
+            if (theseMonitors < 1 || theseMonitors > System.Windows.Forms.Screen.AllScreens.Length) {
+                MessageBox.Show("Invalid Monitor : " + theseMonitors); 
                 return;
             }
             Double thisScaleWidth = 1;
@@ -366,8 +371,8 @@ namespace VelviTecPro {
             }
 
             // Monitor numbers are 1-based, so DefaultMonitor 1 is AllScreens[0]. theseMonitors
-            // stays 999 only when no branch above assigned it, and indexing with 999 throws
-            // IndexOutOfRangeException.
+            // stays 999 only when no branch above assigned it, and the range check above then
+            // ends the move.
             var thisMonitor = System.Windows.Forms.Screen.AllScreens[theseMonitors - 1];
             // Coordinates are template units scaled by the parent window factor, then by the
             // device DPI scale. Example: Left 100, ParentLeft 20, ParentWindowWidthX 1.5,
@@ -446,7 +451,7 @@ namespace VelviTecPro {
                         }
                     }
 
-                    if (TargetProgram.ProgramHandle == "0" && TargetProgram.ShowWindow) {
+                    if ((TargetProgram.ProgramHandle == null || TargetProgram.ProgramHandle == "0") && TargetProgram.ShowWindow) {
                         this.ShowMessage("There was an error Identifying the Target Process, try increasing the Idle Wait Time");
                         return;
                     }
@@ -516,7 +521,7 @@ namespace VelviTecPro {
                 if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                     thisProcess = this.GetProcessByHandle(TargetProgram);
                     if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                        thisProcess = this.GetProcessByHandle(TargetProgram);
+                        thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
                     }
                     if (thisProcess != null) {
                         // 6 is SW_MINIMIZE.
@@ -531,10 +536,11 @@ namespace VelviTecPro {
                 if (File.Exists(TargetProgram.KSTempFilePath)) {
                     var mStreamFilePath = TargetProgram.KSTempFilePath;
                     StreamReader mStream = new StreamReader(mStreamFilePath);
-                    TopWindow = new IntPtr(Convert.ToInt32(mStream.ReadLine()));
-                    ShowWindow(TopWindow, 6);
+                    string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
+                    TopWindow = new IntPtr(Convert.ToInt32(mHandleText));
+                    ShowWindow(TopWindow, 6);
                     return;
                 }
                 else {
@@ -551,7 +557,7 @@ namespace VelviTecPro {
                 if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                     thisProcess = this.GetProcessByHandle(TargetProgram);
                     if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                        thisProcess = this.GetProcessByHandle(TargetProgram);
+                        thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
                     }
                     if (thisProcess != null) {
                         // 3 is SW_MAXIMIZE.
@@ -564,10 +570,11 @@ namespace VelviTecPro {
                 if (File.Exists(TargetProgram.KSTempFilePath)) {
                     var mStreamFilePath = TargetProgram.KSTempFilePath;
                     StreamReader mStream = new StreamReader(mStreamFilePath);
-                    TopWindow = new IntPtr(Convert.ToInt32(mStream.ReadLine()));
-                    ShowWindow(TopWindow, 3);
+                    string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
+                    TopWindow = new IntPtr(Convert.ToInt32(mHandleText));
+                    ShowWindow(TopWindow, 3);
                     return;
                 }
                 else {
@@ -629,7 +636,7 @@ namespace VelviTecPro {
                     List<QTPControl> DataGridCustomControls = this.FindQTPControlsByName(ControlID2);
                     foreach (var DataGridCustomControl in DataGridCustomControls)
                     {
-                        List<FrameworkElement> DataGridContols = this.FindElementByName(DataGridCustomControl.Name);
+                        List<FrameworkElement> DataGridContols = currentWindow.FindElementByName(DataGridCustomControl.Name);
                         foreach (var control in DataGridContols)
                         {
                             // The Custom Control is a Border Control that contain the actual DataGrid

@@ -218,12 +218,12 @@ namespace VelviTecPro
                     System.Net.IPHostEntry ipEntry = System.Net.Dns.GetHostEntry(strHostName);
                     // It seems Like AddressList[0] = Local IPV6 and AddressList[AddressList.Count()-1] = Local IPV4
                     String ExecutingIP = string.Empty;
-                    // With a single address, index 0 is used. Otherwise index 1 is used whatever
-                    // the list length is, so a list of one is the only case that avoids index 1.
+                    // With a single address, index 0 is used. Otherwise the last one, the local IPv4
+                    // address, is used whatever the list length is.
                     if (ipEntry.AddressList.Count() == 1)
                         ExecutingIP = ipEntry.AddressList[0].ToString();
                     else
-                        ExecutingIP = ipEntry.AddressList[1].ToString();
+                        ExecutingIP = ipEntry.AddressList[ipEntry.AddressList.Count() - 1].ToString();
 
                     // Execute the synchronization only if this Localhost is NOT the Master Station*****
                     if (ExecutingIP != thisClock.MasterStationIP)

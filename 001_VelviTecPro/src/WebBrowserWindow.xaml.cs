@@ -83,14 +83,14 @@ namespace VelviTecPro
         /// </summary>
         public void MyNavigateToString(string NewStream)
         {
-            if (DisableScrollBars || BackgroundColor != "")
+            if (DisableScrollBars || !string.IsNullOrEmpty(BackgroundColor))
             {
                 string tag = "<body ";
                 if (DisableScrollBars)
                 {
                     tag += "scroll='no' ";
                 }
-                if (BackgroundColor != "")
+                if (!string.IsNullOrEmpty(BackgroundColor))
                 {
                     tag += "style='background-color:" + BackgroundColor + "'";
                 }

@@ -195,6 +195,8 @@ namespace VelviTecPro.Helpers
 
             var thisTemplate = TemplateHelpers.QTPTemplateFromFileName(templateFileNameToCheck);
             templateFileNames.Add(templateFileNameToCheck);
+            if (thisTemplate == null)
+                return templateFileNames;
 
             if (thisTemplate.QTPMacroDefs != null && thisTemplate.QTPMacroDefs.Count > 0)
             {
@@ -257,7 +259,7 @@ namespace VelviTecPro.Helpers
                         }
                     }
 
-                    if (qtpc.Type.ToUpper() == "TEMPLATEVIEWER" && !string.IsNullOrEmpty(qtpc.TemplateViewerSource))
+                    if (qtpc.Type.ToUpper() == "TEMPLATEVIEWER" && !string.IsNullOrEmpty(qtpc.TemplateViewerSource) && templateFileNames.IndexOf(qtpc.TemplateViewerSource) == -1)
                     {
                         GetAllTemplateFileNames(templateFileNames, qtpc.TemplateViewerSource);
                     }
@@ -304,11 +306,11 @@ namespace VelviTecPro.Helpers
                 string FileData = null;
 
                 FileData = Reader.ReadToEnd();
+                Reader.Close();
+                Reader.Dispose();
 
                 ReturnProgram = (QTPProgram)DeserializeQTPProgram(QTPFileOps.Decrypt(FileData));
 
-                Reader.Close();
-                Reader.Dispose();
                 return ReturnProgram;
             }
             else
@@ -340,11 +342,11 @@ namespace VelviTecPro.Helpers
                     string FileData = null;
 
                     FileData = Reader.ReadToEnd();
+                    Reader.Close();
+                    Reader.Dispose();
 
                     ReturnTemplate = (QTPTemplate)TemplateHelpers.DeserializeQTTemplate(QTPFileOps.Decrypt(FileData));
 
-                    Reader.Close();
-                    Reader.Dispose();
                     TemplateHelpers.RefreshDataSources(ReturnTemplate);
                     // FileName is set to the resolved path, not the path as referenced.
                     // GetTemplateInfo and AddTemplate de-duplicate on this value.
@@ -475,11 +477,11 @@ namespace VelviTecPro.Helpers
                 string FileData = null;
 
                 FileData = Reader.ReadToEnd();
+                Reader.Close();
+                Reader.Dispose();
 
                 ReturnProgram = (RalteVia.DataSources.GenericDataSource)DeserializeQTPDataSource(QTPFileOps.Decrypt(FileData));
                 ReturnProgram.FileName = filename;
-                Reader.Close();
-                Reader.Dispose();
                 return ReturnProgram;
             }
             else
@@ -515,8 +517,8 @@ namespace VelviTecPro.Helpers
         }
 
         /// <summary>
-        /// A null name writes nothing. Otherwise any existing file is overwritten with the
-        /// encrypted XML followed by a line break.
+        /// A null name, or an object that cannot be serialized, writes nothing. Otherwise any
+        /// existing file is overwritten with the encrypted XML followed by a line break.
         /// </summary>
         public static void SaveQTPProgram(string TargetFileName, QTPProgram QTPObject)
         {
@@ -525,8 +527,11 @@ namespace VelviTecPro.Helpers
                 ShowMessage("You must specify a filename");
                 return;
             }
+            string XmlizedProgram = SerializeQTPProgram(QTPObject);
+            if (XmlizedProgram == null)
+                return;
             TextWriter tw = new StreamWriter(TargetFileName);
-            tw.WriteLine(QTPFileOps.Encrypt(SerializeQTPProgram(QTPObject)));
+            tw.WriteLine(QTPFileOps.Encrypt(XmlizedProgram));
             tw.Close();
             tw.Dispose();
         }
@@ -538,8 +543,11 @@ namespace VelviTecPro.Helpers
                 ShowMessage("You must specify a filename");
                 return;
             }
+            string XmlizedObject = SerializeQTPObject(QTPObject);
+            if (XmlizedObject == null)
+                return;
             TextWriter tw = new StreamWriter(TargetFileName);
-            tw.WriteLine(QTPFileOps.Encrypt(SerializeQTPObject(QTPObject)));
+            tw.WriteLine(QTPFileOps.Encrypt(XmlizedObject));
             tw.Close();
             tw.Dispose();
         }
@@ -563,7 +571,7 @@ namespace VelviTecPro.Helpers
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.InnerException.ToString());
+                MessageBox.Show((ex.InnerException ?? ex).ToString());
                 return null;
             }
         }
@@ -578,7 +586,7 @@ namespace VelviTecPro.Helpers
 
                 // Only these exact runtime types are accepted, so a subclass of one of them is
                 // rejected. Anything else shows a message and returns null, and SaveQTPObject then
-                // passes that null to Encrypt.
+                // leaves the file as it was.
                 if (pObject.GetType() == typeof(RalteVia.DataSources.GenericDataSource))
                     xs = new XmlSerializer(typeof(RalteVia.DataSources.GenericDataSource));
                 else if (pObject.GetType() == typeof(QTPMacroDef))
@@ -604,7 +612,7 @@ namespace VelviTecPro.Helpers
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.InnerException.ToString());
+                MessageBox.Show((ex.InnerException ?? ex).ToString());
                 return null;
             }
         }
