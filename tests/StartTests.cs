@@ -13,7 +13,7 @@ namespace VelviTecPro.Tests
         [Fact]
         public void TheWindowThatAppXamlStartsIsACompiledPage()
         {
-            string appXaml = System.IO.Path.Combine(SourceFolder(), "..", "001_VelviTecPro", "src", "App.xaml");
+            string appXaml = System.IO.Path.Combine(SourceFolder(), "..", "VelviTecPro", "src", "App.xaml");
             string startupUri = (string)XDocument.Load(appXaml).Root.Attribute("StartupUri");
 
             // WPF resolves the StartupUri against the application's root and loads the page compiled there.
