@@ -105,7 +105,7 @@ namespace RalteVia
         {
             if (ReturnTable == null)
                 return "";
-            if ((int)_currentIndex < ReturnTable.Rows.Count && ReturnTable.Rows.Count > 0)
+            if (_currentIndex < ReturnTable.Rows.Count && ReturnTable.Rows.Count > 0)
                 return (ReturnTable.Rows[_currentIndex][FieldName].ToString());
             else
                 return "";

@@ -92,7 +92,7 @@ namespace RalteVia
             RefreshDataSource(_sourceFolder);
             if (FileItems.Count == 0)
                 return;
-            if (_currentIndex < (int)(FileItems.Count - 1))
+            if (_currentIndex < FileItems.Count - 1)
                 _currentIndex++;
             else
                 _currentIndex = 0;
@@ -126,7 +126,7 @@ namespace RalteVia
         {
             if (FileItems == null)
                 return "";
-            if ((int)_currentIndex < FileItems.Count && FileItems.Count > 0)
+            if (_currentIndex < FileItems.Count && FileItems.Count > 0)
                 return (FileItems[_currentIndex].FilePath);
             else
                 return "";
@@ -255,7 +255,7 @@ namespace RalteVia
                         return;
                 }
             }
-            if (_currentIndex >= (int)FileItems.Count)
+            if (_currentIndex >= FileItems.Count)
                 _currentIndex = 0;
         }
         #endregion File lists
