@@ -10,22 +10,17 @@ namespace RalteVia
         public object Convert(object value, Type targetType, object parameter, 
             System.Globalization.CultureInfo culture)
         {
-            Effect returnEffect = null;
-
-
             QTPDropShadow shadow = value as QTPDropShadow;
 
             if (shadow == null)
                 return null;
 
-            returnEffect = new DropShadowEffect()
+            return new DropShadowEffect()
             {
                 ShadowDepth = shadow.ShadowDepth,
                 BlurRadius = shadow.BlurRadius,
                 Color = shadow.ShadowColor,
             };                    
-
-            return returnEffect;       
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, 
