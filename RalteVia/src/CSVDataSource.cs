@@ -190,7 +190,7 @@ namespace RalteVia
                         {
                             if (i < table.Columns.Count)
                             {
-                                switch (_ColumnTypes[i].ToString().ToUpper())
+                                switch (_ColumnTypes[i].ToUpper())
                                 {
                                     case "TEXT":
                                         table.Columns[i].DataType = typeof(string);
@@ -208,7 +208,6 @@ namespace RalteVia
                             }
                         }
                     }
-                    int count = 0;
                     while (csv.ReadNextRecord())
                     {
                         try
@@ -219,7 +218,6 @@ namespace RalteVia
                                 fields[i] = csv[i];
                             }
                             table.Rows.Add(fields);
-                            count += 1;
                         }
                         catch
                         {
