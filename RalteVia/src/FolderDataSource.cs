@@ -225,11 +225,11 @@ namespace RalteVia
                         string[] medfilters = mediaFilter.Split(';');
 
 
-                        foreach (string imageExtension in medfilters)
+                        foreach (string mediaExtension in medfilters)
                         {
 
 
-                            foreach (FileInfo f in dInfo.GetFiles(imageExtension))
+                            foreach (FileInfo f in dInfo.GetFiles(mediaExtension))
                             {
 
                                 FileItem fi = new FileItem();
