@@ -95,12 +95,12 @@ namespace RalteVia
         {
             object OrderDetail = null;
             FrameworkElement fe = value as FrameworkElement;
-            object obj = fe.DataContext;
+            object dataContext = fe.DataContext;
 
-            if (obj?.GetType() == typeof(KSDataPortLineItem))
-                OrderDetail = obj as KSDataPortLineItem;
-            else if (obj?.GetType() == typeof(DataRowView))
-                OrderDetail = obj as DataRowView;
+            if (dataContext?.GetType() == typeof(KSDataPortLineItem))
+                OrderDetail = dataContext as KSDataPortLineItem;
+            else if (dataContext?.GetType() == typeof(DataRowView))
+                OrderDetail = dataContext as DataRowView;
 
             List<object> args = parameter as List<object>;
             ProcessSourceControlBuilderParametersDelegate _ProcessSourceControlBuilderParameters = args[0] as ProcessSourceControlBuilderParametersDelegate;
