@@ -107,7 +107,7 @@ namespace RalteVia
             ProcessGetCalculationDatasourceDelegate _ProcessGetCalculationDatasource = args[1] as ProcessGetCalculationDatasourceDelegate;
             QTPControl ctr = args[2] as QTPControl;
 
-            if (OrderDetail != null && ctr.DataPath.ToString().Contains(".qtpds"))
+            if (OrderDetail != null && ctr.DataPath.Contains(".qtpds"))
             {
                 CalculationDataSource calNew = null;
                 string computeString = ctr.DataPath.Replace(".CalculationWithVariables", "").Replace(".Calculation", "");
@@ -141,9 +141,7 @@ namespace RalteVia
             {
                 KSDataPortLineItem item = (KSDataPortLineItem)OrderDetail;
 
-                object prop = item.GetType().GetProperty(ctr.DataPath).GetValue(item, null);
-
-                return prop;
+                return item.GetType().GetProperty(ctr.DataPath).GetValue(item, null);
             }
             return null;
         }
