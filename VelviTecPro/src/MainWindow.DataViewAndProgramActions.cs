@@ -614,15 +614,15 @@ namespace VelviTecPro {
         #region Data Grid Functions
 
         private void mSelectRow(QTPMacroAction Action, string WindowID, string ControlID) {
-            QTPWindow QTPemplateWindow = this.FindQTPWindowByTag(WindowID);
-            if (QTPemplateWindow == null) return;
+            QTPWindow QTPTemplateWindow = this.FindQTPWindowByTag(WindowID);
+            if (QTPTemplateWindow == null) return;
             List<QTPWindow> QTPWindows = new List<QTPWindow>();
-            QTPWindows.Add(QTPemplateWindow);
+            QTPWindows.Add(QTPTemplateWindow);
             // Every owned window must be a QTPWindow; any other owned window makes the cast throw
             // InvalidCastException.
-            if ( QTPemplateWindow.OwnedWindows != null && QTPemplateWindow.OwnedWindows.Count > 0)
+            if ( QTPTemplateWindow.OwnedWindows != null && QTPTemplateWindow.OwnedWindows.Count > 0)
             {
-                foreach(Window window in QTPemplateWindow.OwnedWindows)
+                foreach(Window window in QTPTemplateWindow.OwnedWindows)
                 {
                      QTPWindows.Add((QTPWindow) window);
                 }
