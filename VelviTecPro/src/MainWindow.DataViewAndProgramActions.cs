@@ -636,8 +636,8 @@ namespace VelviTecPro {
                     List<QTPControl> DataGridCustomControls = this.FindQTPControlsByName(ControlID2);
                     foreach (var DataGridCustomControl in DataGridCustomControls)
                     {
-                        List<FrameworkElement> DataGridContols = currentWindow.FindElementByName(DataGridCustomControl.Name);
-                        foreach (var control in DataGridContols)
+                        List<FrameworkElement> DataGridControls = currentWindow.FindElementByName(DataGridCustomControl.Name);
+                        foreach (var control in DataGridControls)
                         {
                             // The Custom Control is a Border Control that contain the actual DataGrid
                             if (control.GetType() == typeof(Border))
@@ -704,8 +704,8 @@ namespace VelviTecPro {
                 List<QTPControl> DataGridCustomControls = this.FindQTPControlsByName(ControlID2);
                 foreach (var DataGridCustomControl in DataGridCustomControls)
                 {
-                    List<FrameworkElement> DataGridContols = this.FindElementByName(DataGridCustomControl.Name);
-                    foreach (var control in DataGridContols)
+                    List<FrameworkElement> DataGridControls = this.FindElementByName(DataGridCustomControl.Name);
+                    foreach (var control in DataGridControls)
                     {
                         // The Custom Control is a Border Control that contain the actual DataGrid
                         if (control.GetType() == typeof(Border))
