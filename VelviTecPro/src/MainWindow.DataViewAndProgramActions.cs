@@ -62,7 +62,7 @@ namespace VelviTecPro {
                                 // extent of 1200 and a viewport of 400 give 800.
                                 if (dataViewScrollViewer.ExtentHeight > dataViewScrollViewer.ViewportHeight || dataViewScrollViewer.ExtentWidth > dataViewScrollViewer.ViewportWidth)
                                 {
-                                    this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, (QTPControl)dataViewItem);
+                                    this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, dataViewItem);
                                 }
                             }
                         }
@@ -116,12 +116,12 @@ namespace VelviTecPro {
                                 // Next and Previous pass the same maximum offsets. The only thing
                                 // that differs between them is the reversed flags set just before
                                 // the call.
-                                this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, (QTPControl)dataViewItem);
+                                this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, dataViewItem);
                                 break;
                             case ("Scroll DataView To Previous"):
                                 dataViewItem.IsScrollHReversed = true;
                                 dataViewItem.IsScrollVReversed = true;
-                                this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, (QTPControl)dataViewItem);
+                                this.ScrollToPosition(dataViewScrollViewer.ExtentWidth - dataViewScrollViewer.ViewportWidth, dataViewScrollViewer.ExtentHeight - dataViewScrollViewer.ViewportHeight, (ListBox)dataViewControl, dataViewItem);
                                 break;
                             case ("Scroll DataView To Last"):                               
                                 if (dataViewItem.Orientation == "Horizontal") {
