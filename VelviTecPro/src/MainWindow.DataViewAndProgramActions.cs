@@ -249,7 +249,7 @@ namespace VelviTecPro {
         }
 
         private void MoveProgram(QTPProgram thisProgram, string ProgramWindowName, string WindowID) {
-            Int32 theseMonitors = 999;
+            Int32 thisMonitorNumber = 999;
             Process thisProcess = null;
             QTPWindow CurrentWindow = this.FindQTPWindowByTag(WindowID);
             if (CurrentWindow == null) {
@@ -263,7 +263,7 @@ namespace VelviTecPro {
                 foreach (QTPWindow ownedWindow in CurrentWindow.OwnedWindows) {
                     controlList = this.FindQTPControlsByName(ProgramWindowName);
                     if (controlList != null && controlList.Count > 0) {
-                        theseMonitors = ownedWindow.DefaultMonitor;
+                        thisMonitorNumber = ownedWindow.DefaultMonitor;
                         Double thisWidth = ownedWindow.CanvasWidthX;
                         Double thisHeight = ownedWindow.CanvasHeightX;
                         break;
@@ -280,7 +280,7 @@ namespace VelviTecPro {
                     foreach (QTPWindow ownedWindow in CurrentWindow.Owner.OwnedWindows) {
                         controlList = this.FindQTPControlsByName(ProgramWindowName);
                         if (controlList != null && controlList.Count > 0) {
-                            theseMonitors = ownedWindow.DefaultMonitor;
+                            thisMonitorNumber = ownedWindow.DefaultMonitor;
                             Double thisWidth = ownedWindow.CanvasWidthX;
                             Double thisHeight = ownedWindow.CanvasHeightX;
                             break;
@@ -289,7 +289,7 @@ namespace VelviTecPro {
                 }
             }
             else {
-                theseMonitors = CurrentWindow.DefaultMonitor;
+                thisMonitorNumber = CurrentWindow.DefaultMonitor;
                 Double thisWidth = CurrentWindow.CanvasWidthX;
                 Double thisHeight = CurrentWindow.CanvasHeightX;
             }
@@ -352,8 +352,8 @@ namespace VelviTecPro {
             // before SetWindowPos sets its bounds.
             ShowWindow(TopWindow, 9);
             SetForegroundWindow(TopWindow);            
-            if (theseMonitors < 1 || theseMonitors > System.Windows.Forms.Screen.AllScreens.Length) {
-                MessageBox.Show("Invalid Monitor : " + theseMonitors); 
+            if (thisMonitorNumber < 1 || thisMonitorNumber > System.Windows.Forms.Screen.AllScreens.Length) {
+                MessageBox.Show("Invalid Monitor : " + thisMonitorNumber); 
                 return;
             }
             Double thisScaleWidth = 1;
@@ -370,10 +370,10 @@ namespace VelviTecPro {
                 this.ShowMessage("Error Determining DPI Settings" + Environment.NewLine + ex.Message.ToString());
             }
 
-            // Monitor numbers are 1-based, so DefaultMonitor 1 is AllScreens[0]. theseMonitors
+            // Monitor numbers are 1-based, so DefaultMonitor 1 is AllScreens[0]. thisMonitorNumber
             // stays 999 only when no branch above assigned it, and the range check above then
             // ends the move.
-            var thisMonitor = System.Windows.Forms.Screen.AllScreens[theseMonitors - 1];
+            var thisMonitor = System.Windows.Forms.Screen.AllScreens[thisMonitorNumber - 1];
             // Coordinates are template units scaled by the parent window factor, then by the
             // device DPI scale. Example: Left 100, ParentLeft 20, ParentWindowWidthX 1.5,
             // ParentWindowLeft 1920 and scale 1.25 give 1.25 * (120 * 1.5) + 1920 * 1.25 = 225 +
