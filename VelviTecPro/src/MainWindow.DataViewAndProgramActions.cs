@@ -332,8 +332,7 @@ namespace VelviTecPro {
                 // ends the move. Text that is not a number throws FormatException out of this
                 // method, after the file is closed.
                 if (File.Exists(thisProgram.KSTempFilePath)) {
-                    var mStreamFilePath = thisProgram.KSTempFilePath;
-                    StreamReader mStream = new StreamReader(mStreamFilePath);
+                    StreamReader mStream = new StreamReader(thisProgram.KSTempFilePath);
                     string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
@@ -534,8 +533,7 @@ namespace VelviTecPro {
                 // Keystroke programs are minimized through the handle stored in their temp file,
                 // read the same way as in MoveProgram.
                 if (File.Exists(TargetProgram.KSTempFilePath)) {
-                    var mStreamFilePath = TargetProgram.KSTempFilePath;
-                    StreamReader mStream = new StreamReader(mStreamFilePath);
+                    StreamReader mStream = new StreamReader(TargetProgram.KSTempFilePath);
                     string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
@@ -568,8 +566,7 @@ namespace VelviTecPro {
             }
             else {
                 if (File.Exists(TargetProgram.KSTempFilePath)) {
-                    var mStreamFilePath = TargetProgram.KSTempFilePath;
-                    StreamReader mStream = new StreamReader(mStreamFilePath);
+                    StreamReader mStream = new StreamReader(TargetProgram.KSTempFilePath);
                     string mHandleText = mStream.ReadLine();
                     mStream.Close();
                     mStream.Dispose();
