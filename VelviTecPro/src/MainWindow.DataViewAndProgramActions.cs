@@ -209,8 +209,7 @@ namespace VelviTecPro {
             // Returns an empty list, never null, when the window has no template or controls. The
             // name lookup itself does not use CurrentWindow.
             if (CurrentWindow.QTPTemplate == null || CurrentWindow.QTPTemplate.QTPControls == null) return new List<QTPControl>();
-            List<QTPControl> controlList = this.FindQTPControlsByName(ProgramWindowName);
-            return controlList;
+            return this.FindQTPControlsByName(ProgramWindowName);
         }
       
 
