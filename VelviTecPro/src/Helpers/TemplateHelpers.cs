@@ -472,7 +472,7 @@ namespace VelviTecPro.Helpers
             filename = ConvertProgramFolder(filename);
             if (File.Exists(filename))
             {
-                RalteVia.DataSources.GenericDataSource ReturnProgram;
+                RalteVia.DataSources.GenericDataSource ReturnDataSource;
                 StreamReader Reader = File.OpenText(filename);
                 string FileData = null;
 
@@ -480,9 +480,9 @@ namespace VelviTecPro.Helpers
                 Reader.Close();
                 Reader.Dispose();
 
-                ReturnProgram = (RalteVia.DataSources.GenericDataSource)DeserializeQTPDataSource(QTPFileOps.Decrypt(FileData));
-                ReturnProgram.FileName = filename;
-                return ReturnProgram;
+                ReturnDataSource = (RalteVia.DataSources.GenericDataSource)DeserializeQTPDataSource(QTPFileOps.Decrypt(FileData));
+                ReturnDataSource.FileName = filename;
+                return ReturnDataSource;
             }
             else
             {
