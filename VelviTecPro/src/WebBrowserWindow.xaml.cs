@@ -180,7 +180,7 @@ namespace VelviTecPro
             scriptObject.text = DisableScriptError;
             // The script is appended to every head element. A document with no head element gets
             // none.
-            mshtml.IHTMLElementCollection elc = (mshtml.IHTMLElementCollection)d.getElementsByTagName("head");
+            mshtml.IHTMLElementCollection elc = d.getElementsByTagName("head");
             foreach (mshtml.IHTMLElement element in elc)
             {
                 mshtml.HTMLHeadElementClass docHead =
