@@ -305,7 +305,7 @@ namespace VelviTecPro {
                 thisProcess = this.GetProcessByHandle(thisProgram);
             }
             else if (thisProgram.UseExistingProcess) {
-                thisProcess = this.GetProcessByTitle(thisProgram.ProcessName);
+                thisProcess = this.GetProcessByName(thisProgram.ProcessName);
             }
 
             // The keystroke executables are matched case-insensitively and need no process. Every
@@ -402,10 +402,10 @@ namespace VelviTecPro {
                 }
             }
 
-            // An existing process found by title is adopted instead of starting a copy. Its handle
+            // An existing process found by process name is adopted instead of starting a copy. Its handle
             // is recorded, it joins Programs, and it is brought forward.
             if (TargetProgram.UseExistingProcess && TargetProgram.ProcessName != "") {
-                thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
+                thisProcess = this.GetProcessByName(TargetProgram.ProcessName);
                 if (thisProcess != null && thisProcess.Responding) {
                     if (Programs == null) Programs = new List<QTPProgram>();
                     TargetProgram.ProgramHandle = thisProcess.MainWindowHandle.ToString();
@@ -468,7 +468,7 @@ namespace VelviTecPro {
         }
 
         /// <summary>
-        /// Falls back to a title lookup only for programs marked UseExistingProcess. If neither
+        /// Falls back to a process-name lookup only for programs marked UseExistingProcess. If neither
         /// lookup finds a process, the program is started only when StartOnActivation is set.
         /// </summary>
         private void ActivateProgram(QTPProgram TargetProgram) {
@@ -477,7 +477,7 @@ namespace VelviTecPro {
             if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                 thisProcess = this.GetProcessByHandle(TargetProgram);
                 if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                    thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
+                    thisProcess = this.GetProcessByName(TargetProgram.ProcessName);
                 }
                 if (thisProcess != null) {
                     // The found window is restored with SW_RESTORE and then brought to the
@@ -498,7 +498,7 @@ namespace VelviTecPro {
             if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                 thisProcess = this.GetProcessByHandle(TargetProgram);
                 if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                    thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
+                    thisProcess = this.GetProcessByName(TargetProgram.ProcessName);
                 }
                 if (thisProcess != null) {
                     // CloseMainWindow only posts a close request to the main window and does not
@@ -519,7 +519,7 @@ namespace VelviTecPro {
                 if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                     thisProcess = this.GetProcessByHandle(TargetProgram);
                     if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                        thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
+                        thisProcess = this.GetProcessByName(TargetProgram.ProcessName);
                     }
                     if (thisProcess != null) {
                         // 6 is SW_MINIMIZE.
@@ -554,7 +554,7 @@ namespace VelviTecPro {
                 if (TargetProgram.ProgramHandle != null && TargetProgram.ProgramHandle != "0") {
                     thisProcess = this.GetProcessByHandle(TargetProgram);
                     if (thisProcess == null && TargetProgram.UseExistingProcess) {
-                        thisProcess = this.GetProcessByTitle(TargetProgram.ProcessName);
+                        thisProcess = this.GetProcessByName(TargetProgram.ProcessName);
                     }
                     if (thisProcess != null) {
                         // 3 is SW_MAXIMIZE.

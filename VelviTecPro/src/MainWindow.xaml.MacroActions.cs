@@ -371,13 +371,13 @@ namespace VelviTecPro
         /// caption. The comparison ignores case, and only processes with a main window count. The
         /// first match in GetProcesses order wins.
         /// </summary>
-        private Process GetProcessByTitle(string programTitle)
+        private Process GetProcessByName(string processName)
         {
             Process[] processList = Process.GetProcesses();
             foreach (Process process in processList)
             {
                 if (process.MainWindowHandle != IntPtr.Zero &&
-                    process.ProcessName.ToUpper() == programTitle.ToUpper())
+                    process.ProcessName.ToUpper() == processName.ToUpper())
                 {
                     return process;
                 }
