@@ -231,15 +231,15 @@ namespace VelviTecPro
                         // Parameters 1 to 7 are read by position and must all be "key;value".
                         // Level goes through Int16, so it must lie in -32768..32767 or Convert
                         // throws OverflowException.
-                        int Level = Convert.ToInt16(Action.Parameters[1].ToString().Split(';')[1]);
-                        double TimeLeft = Convert.ToDouble(Action.Parameters[2].ToString().Split(';')[1]);
+                        int Level = Convert.ToInt16(Action.Parameters[1].Split(';')[1]);
+                        double TimeLeft = Convert.ToDouble(Action.Parameters[2].Split(';')[1]);
                         // Convert.ToBoolean accepts only "True" or "False" in any case. Any other
                         // text throws FormatException.
-                        bool isClockRunning = Convert.ToBoolean(Action.Parameters[3].ToString().Split(';')[1]);
-                        double SmallBlind = Convert.ToDouble(Action.Parameters[4].ToString().Split(';')[1]);
-                        double BigBlind = Convert.ToDouble(Action.Parameters[5].ToString().Split(';')[1]);
-                        double Ante = Convert.ToDouble(Action.Parameters[6].ToString().Split(';')[1]);
-                        double Straddle = Convert.ToDouble(Action.Parameters[7].ToString().Split(';')[1]);
+                        bool isClockRunning = Convert.ToBoolean(Action.Parameters[3].Split(';')[1]);
+                        double SmallBlind = Convert.ToDouble(Action.Parameters[4].Split(';')[1]);
+                        double BigBlind = Convert.ToDouble(Action.Parameters[5].Split(';')[1]);
+                        double Ante = Convert.ToDouble(Action.Parameters[6].Split(';')[1]);
+                        double Straddle = Convert.ToDouble(Action.Parameters[7].Split(';')[1]);
 
                         // Reached only when the local address differs from MasterStationIP, so the
                         // master station never overwrites its own clock with the values it sent.
