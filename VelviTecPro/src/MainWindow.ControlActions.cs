@@ -154,7 +154,7 @@ namespace VelviTecPro
                 MainApp.WebBrowserChildren = null;
 
                 // This reads the outgoing template from the current TemplateViewerSource, so it
-                // must run before line 157 replaces that source. Otherwise the Close macros of the
+                // must run before the assignment below replaces that source. Otherwise the Close macros of the
                 // new template would run instead.
                 QTPTemplate t = QTPTemplateFromFileName(ConvertTemplateFolder(ctrl.TemplateViewerSource));
                 if (t != null && t.QTPMacroDefs != null && t.QTPMacroDefs.Count > 0)
