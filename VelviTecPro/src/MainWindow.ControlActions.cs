@@ -186,7 +186,7 @@ namespace VelviTecPro
                 {
                     if (fe.GetType() == typeof(TemplateViewer))
                     {
-                        TemplateViewer tv = (TemplateViewer)fe as TemplateViewer;
+                        TemplateViewer tv = (TemplateViewer)fe;
 
                         Canvas c = tv.ContentCanvas;
                         if (c != null)
@@ -274,7 +274,6 @@ namespace VelviTecPro
 
                             if (qtpt.QTPMacroDefs != null && qtpt.QTPMacroDefs.Count > 0)
                             {
-                                string parentWindowId = this.NextWindowID.ToString();
                                 // Load macros run after UpdateContent, so they see the new child
                                 // controls already in place.
                                 this.RunMacros(qtpt.QTPMacroDefs, "Load", WindowID, "0");
