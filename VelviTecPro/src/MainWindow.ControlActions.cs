@@ -298,9 +298,9 @@ namespace VelviTecPro
                 // not parse, so a non-numeric value makes the control fully transparent.
                 double.TryParse(stream[0], out newOpacity);
             }
-            string changeOpaccity = Action.Parameters[0];
+            string changeOpacity = Action.Parameters[0];
             string[] stringSeparators = new string[] { ";" };
-            string[] controlParts = changeOpaccity.Split(stringSeparators, StringSplitOptions.None);
+            string[] controlParts = changeOpacity.Split(stringSeparators, StringSplitOptions.None);
             foreach (QTPControl qtpControl in this.FindQTPControlsByName(controlParts[1]))
             {
                 // Nothing changes when the source yields no value, so the default of 1.0 is never
