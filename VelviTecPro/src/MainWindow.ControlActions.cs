@@ -397,11 +397,11 @@ namespace VelviTecPro
         {
             // Each parameter is "name;value", and only the text between the first and second ';'
             // is used. A parameter without ';' throws IndexOutOfRangeException.
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -419,11 +419,11 @@ namespace VelviTecPro
 
         private void mNextPage(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -439,11 +439,11 @@ namespace VelviTecPro
 
         private void mPreviousPage(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -459,11 +459,11 @@ namespace VelviTecPro
 
         private void mHomePage(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -479,11 +479,11 @@ namespace VelviTecPro
 
         private void mZoomIn(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -499,11 +499,11 @@ namespace VelviTecPro
 
         private void mZoomOut(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
@@ -519,11 +519,11 @@ namespace VelviTecPro
 
         private void mResetZoom(QTPMacroAction Action)
         {
-            string controlNametoPrint = Action.Parameters[0].Split(new char[] { ';' })[1];
+            string ControlNameToFind = Action.Parameters[0].Split(new char[] { ';' })[1];
             if (MainApp.QTPTemplate != null && MainApp.QTPTemplate.QTPControls != null && MainApp.QTPTemplate.QTPControls != null)
             {
                 // find visualcontrol based on name
-                List<FrameworkElement> fes = MainApp.FindElementByName(controlNametoPrint);
+                List<FrameworkElement> fes = MainApp.FindElementByName(ControlNameToFind);
                 foreach (FrameworkElement fe in fes)
                 {
                     // weborowser control is a boarder
