@@ -590,9 +590,9 @@ namespace VelviTecPro
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
                             // Ids are matched case-insensitively by upper-casing both sides, and
                             // Find returns only the first match.
-                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                            if (title != null)
-                                title.ChangeURL(stream[0]);
+                            WebBrowserWindow browserWindow = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            if (browserWindow != null)
+                                browserWindow.ChangeURL(stream[0]);
                         }
                     }
                 }
@@ -622,9 +622,9 @@ namespace VelviTecPro
                     QTPWindow qtpWIndow = this.FindQTPWindowByTag(fe.Tag.ToString().Split(new char[] { ';' })[0]);
 
                     List<WebBrowserWindow> webBrowserControls = qtpWIndow.WebBrowserChildren;
-                    WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                    if (title != null)
-                        title.MyNavigateToString(stream[0]);
+                    WebBrowserWindow browserWindow = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                    if (browserWindow != null)
+                        browserWindow.MyNavigateToString(stream[0]);
                 }
                 }
             }
@@ -643,9 +643,9 @@ namespace VelviTecPro
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
 
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
-                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
-                            if (title != null)
-                                title.MyNavigateToString(stream[0]);
+                            WebBrowserWindow browserWindow = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            if (browserWindow != null)
+                                browserWindow.MyNavigateToString(stream[0]);
                         }
                     }
                 }
@@ -685,17 +685,17 @@ namespace VelviTecPro
 
                             List<WebBrowserWindow> webBrowserControls = qtpWIndowChildren.WebBrowserChildren;
 
-                            WebBrowserWindow title = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
+                            WebBrowserWindow browserWindow = webBrowserControls?.Find(ww => ww.id.ToString().ToUpper() == ControlNameToFind.ToUpper());
 
                             // A missing browser shows a message and returns, which skips any
                             // elements and windows not yet visited.
-                            if (title == null)
+                            if (browserWindow == null)
                             {
                                 ShowMessage("Cannot find Web Browser Control" + Environment.NewLine + ControlNameToFind);
                                 return;
                             }
                             // wrapped in a control to allow calling thread
-                            title.SetFocus();
+                            browserWindow.SetFocus();
                         }
                     }
                 }
