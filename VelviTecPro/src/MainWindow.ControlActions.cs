@@ -579,10 +579,10 @@ namespace VelviTecPro
                 foreach (QTPWindow qtpWIndow in MainApp.OwnedWindows)
                 {
                     // find visualcontrol based on name
-                    List<FrameworkElement> fe = qtpWIndow.FindElementByName(ControlNameToFind);
-                    if (fe != null)
+                    List<FrameworkElement> fesOwnedWindow = qtpWIndow.FindElementByName(ControlNameToFind);
+                    if (fesOwnedWindow != null)
                     {
-                        foreach (FrameworkElement element in fe)
+                        foreach (FrameworkElement element in fesOwnedWindow)
                         {
                             // weborowser control is a boarder
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
@@ -635,10 +635,10 @@ namespace VelviTecPro
                 foreach (QTPWindow qtpWIndow in MainApp.OwnedWindows)
                 {
                     // find visualcontrol based on name
-                    List<FrameworkElement> fe = qtpWIndow.FindElementByName(ControlNameToFind);
-                    if (fe != null)
+                    List<FrameworkElement> fesOwnedWindow = qtpWIndow.FindElementByName(ControlNameToFind);
+                    if (fesOwnedWindow != null)
                     {
-                        foreach (FrameworkElement element in fe)
+                        foreach (FrameworkElement element in fesOwnedWindow)
                         {
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
 
@@ -676,10 +676,10 @@ namespace VelviTecPro
                 foreach (QTPWindow qtpWIndow in MainApp.OwnedWindows)
                 {
                     // find visualcontrol based on name
-                   List<FrameworkElement> fe = qtpWIndow.FindElementByName(ControlNameToFind);
-                   if (fe != null)
+                   List<FrameworkElement> fesOwnedWindow = qtpWIndow.FindElementByName(ControlNameToFind);
+                   if (fesOwnedWindow != null)
                     {
-                        foreach (FrameworkElement element in fe)
+                        foreach (FrameworkElement element in fesOwnedWindow)
                         {
                             QTPWindow qtpWIndowChildren = this.FindQTPWindowByTag(element.Tag.ToString().Split(new char[] { ';' })[0]);
 
