@@ -328,14 +328,14 @@ namespace VelviTecPro  {
         /// This matches the exact runtime type T, so a subclass of T is not a match. The search is
         /// depth-first and stops at the first hit; it returns null when none is found.
         /// </summary>
-        private static T GetFrameworkElementByName<T>(FrameworkElement referenceElement) where T : FrameworkElement {
+        private static T GetFrameworkElementByType<T>(FrameworkElement referenceElement) where T : FrameworkElement {
             FrameworkElement child = null;
             for (Int32 i = 0; i < VisualTreeHelper.GetChildrenCount(referenceElement); i++) {
                 child = VisualTreeHelper.GetChild(referenceElement, i) as FrameworkElement;
                 if ((child != null) && (child.GetType() == typeof(T))) {
                     break;
                 } else if (child != null) {
-                    child = GetFrameworkElementByName<T>(child);
+                    child = GetFrameworkElementByType<T>(child);
                     if ((child != null) && (child.GetType() == typeof(T))) {
                         break;
                     }
@@ -346,7 +346,7 @@ namespace VelviTecPro  {
         }
 
         /// <summary>
-        /// This uses 'is', so subclasses of childItem match, unlike GetFrameworkElementByName. The
+        /// This uses 'is', so subclasses of childItem match, unlike GetFrameworkElementByType. The
         /// search is depth-first and returns the first match, or null.
         /// </summary>
         private childItem FindVisualChild<childItem>(DependencyObject obj)
