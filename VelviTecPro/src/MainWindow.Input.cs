@@ -88,7 +88,7 @@ namespace VelviTecPro
         /// </summary>
         private void DragTemplateWindow(QTPWindow window)
         {
-            IntPtr switchMainLast = GetForegroundWindow();
+            IntPtr previousForegroundWindow = GetForegroundWindow();
             try
             {
                 window.Activate();
@@ -97,7 +97,7 @@ namespace VelviTecPro
             catch (Exception)
             {
             }
-            SetForegroundWindow(switchMainLast);
+            SetForegroundWindow(previousForegroundWindow);
         }
 
         /// <summary>
