@@ -36,11 +36,11 @@ namespace VelviTecPro  {
     public partial class MainWindow : QTPWindow {
 
         /// <summary>
-        /// Despite the name, this matches on Name, compared case-insensitively. It walks QTChildren
+        /// This matches on Name, compared case-insensitively. It walks QTChildren
         /// recursively, so a control and any of its descendants can all be added. Results is filled
         /// in place and also returned.
         /// </summary>
-        private List<QTPControl> AddEachChildByType(string Name, List<QTPControl> QTPControls, List<QTPControl> Results)  {
+        private List<QTPControl> AddEachChildByName(string Name, List<QTPControl> QTPControls, List<QTPControl> Results)  {
             List<QTPControl> ChildResults;
             foreach (QTPControl ThisQTPControl in QTPControls) {
                 if (ThisQTPControl.Name.ToUpper() == Name.ToUpper()) {
@@ -48,7 +48,7 @@ namespace VelviTecPro  {
                 }
                 if ((ThisQTPControl.QTChildren != null) && (ThisQTPControl.QTChildren.Count > 0)) {
                     ChildResults = new List<QTPControl>();
-                    ChildResults = AddEachChildByType(Name, ThisQTPControl.QTChildren, ChildResults);
+                    ChildResults = AddEachChildByName(Name, ThisQTPControl.QTChildren, ChildResults);
                     foreach (QTPControl ThisChildResult in ChildResults) {
                         Results.Add(ThisChildResult);
                     }

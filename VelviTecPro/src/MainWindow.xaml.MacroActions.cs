@@ -454,7 +454,7 @@ namespace VelviTecPro
                             if (qtpc.QTChildren != null && qtpc.QTChildren.Count > 0)
                             {
                                 List<QTPControl> allChildren = new List<QTPControl>();
-                                allChildren = AddEachChildByType(Name, qtpc.QTChildren, allChildren);
+                                allChildren = AddEachChildByName(Name, qtpc.QTChildren, allChildren);
                                 foreach (QTPControl c in allChildren)
                                     controls.Add(c);
                             }
