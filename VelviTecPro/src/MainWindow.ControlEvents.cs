@@ -774,7 +774,7 @@ namespace VelviTecPro
                                     }
                                     return result;
                                 case "KSOF":
-                                    KeystrokeScaleOut keystrokeScaleOut = GetKeystrokScaleOutDataSource(controlName + ".qtpds");
+                                    KeystrokeScaleOut keystrokeScaleOut = GetKeystrokeScaleOutDataSource(controlName + ".qtpds");
                                     if (property.ToUpper() == "WAITINGONSCALE")
                                     {
                                         if (keystrokeScaleOut.WaitingOnScale == true)

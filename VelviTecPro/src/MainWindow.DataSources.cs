@@ -87,7 +87,7 @@ namespace VelviTecPro
             return thisSCS;
         }
 
-        private KeystrokeScaleOut GetKeystrokScaleOutDataSource(string FileName)
+        private KeystrokeScaleOut GetKeystrokeScaleOutDataSource(string FileName)
         {
             GenericDataSource thisGDS = this.OpenDataSource(FileName);
             if (thisGDS == null)

@@ -266,7 +266,7 @@ namespace VelviTecPro
                                 //if it isn't already open, open it
                                 if (DataSource == null)
                                 {
-                                    DataSource = GetKeystrokScaleOutDataSource(thisGDS.FileName);
+                                    DataSource = GetKeystrokeScaleOutDataSource(thisGDS.FileName);
                                     DataSource.DataSourceFileName = thisGDS.FileName;                                    
                                 }
                             }
