@@ -622,7 +622,7 @@ namespace VelviTecPro
 
                 // Header i is paired with QTPDataGridCells[i]. There must be at least as many cell
                 // definitions as headers, or the indexer throws.
-                int thisDGrid1ComboCellID = 0;
+                int thisDGridCellIndex = 0;
                 foreach (QTPControl thisDGridCol1Header in thisControl.QTPDataGridHeaders)
                 {
                     DataGridTemplateColumn thisDGridCol1 = new DataGridTemplateColumn();
@@ -656,7 +656,7 @@ namespace VelviTecPro
                     thisDGridCol1.HeaderTemplate = thisHeaderDataTemplate;
 
                     //Add Cells
-                    QTPControl thisDGridCell = thisControl.QTPDataGridCells[thisDGrid1ComboCellID];
+                    QTPControl thisDGridCell = thisControl.QTPDataGridCells[thisDGridCellIndex];
 
                     //Add Text Template
                     FrameworkElementFactory thisCellFEF = new FrameworkElementFactory(typeof(Border));
@@ -700,7 +700,7 @@ namespace VelviTecPro
                     thisColHeaderStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, CreateBinding(thisControl, "GridLines", new HeaderGridlinesConverter())));
                     thisDGridCol1.HeaderStyle = thisColHeaderStyle;
 
-                    thisDGrid1ComboCellID++;
+                    thisDGridCellIndex++;
                 }
 
                 if (thisControl.DataSourceFileName != null && thisControl.DataSourceFileName != "")
