@@ -833,12 +833,12 @@ namespace VelviTecPro
                     SelectedCanvas.SetValue(FrameworkElement.WidthProperty, (double)SelectedTemplate.Columns * 100);
                     SelectedCanvas.SetValue(FrameworkElement.HeightProperty, (double)SelectedTemplate.Rows * 100);
 
-                    Binding thisEvenRowBGBinding = new Binding();
-                    thisEvenRowBGBinding.Source = SelectedTemplate;
-                    thisEvenRowBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
-                    thisEvenRowBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-                    thisEvenRowBGBinding.Path = new PropertyPath("Background");
-                    SelectedCanvas.SetBinding(Canvas.BackgroundProperty, thisEvenRowBGBinding);
+                    Binding thisSelectedBGBinding = new Binding();
+                    thisSelectedBGBinding.Source = SelectedTemplate;
+                    thisSelectedBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
+                    thisSelectedBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
+                    thisSelectedBGBinding.Path = new PropertyPath("Background");
+                    SelectedCanvas.SetBinding(Canvas.BackgroundProperty, thisSelectedBGBinding);
 
                     foreach (QTPControl thisControlChild in SelectedTemplate.QTPControls)
                     {
@@ -859,12 +859,12 @@ namespace VelviTecPro
                 thisControl.ItemHeight = (double)StandardTemplate.Rows * 100;
                 thisControl.ItemWidth = (double)StandardTemplate.Columns * 100;
 
-                Binding thisOddRowBGBinding = new Binding();
-                thisOddRowBGBinding.Source = StandardTemplate;
-                thisOddRowBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
-                thisOddRowBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-                thisOddRowBGBinding.Path = new PropertyPath("Background");
-                StandardCanvas.SetBinding(Canvas.BackgroundProperty, thisOddRowBGBinding);
+                Binding thisStandardBGBinding = new Binding();
+                thisStandardBGBinding.Source = StandardTemplate;
+                thisStandardBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
+                thisStandardBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
+                thisStandardBGBinding.Path = new PropertyPath("Background");
+                StandardCanvas.SetBinding(Canvas.BackgroundProperty, thisStandardBGBinding);
 
                 foreach (QTPControl thisControlChild in StandardTemplate.QTPControls)
                 {
@@ -955,12 +955,12 @@ namespace VelviTecPro
                             thisCanvasFEF.SetValue(FrameworkElement.WidthProperty, (double)thisTemplate.Columns * 100);
                             thisCanvasFEF.SetValue(FrameworkElement.HeightProperty, (double)thisTemplate.Rows * 100);
 
-                            Binding thisEvenRowBGBinding = new Binding();
-                            thisEvenRowBGBinding.Source = thisTemplate;
-                            thisEvenRowBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
-                            thisEvenRowBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-                            thisEvenRowBGBinding.Path = new PropertyPath("Background");
-                            thisCanvasFEF.SetBinding(Canvas.BackgroundProperty, thisEvenRowBGBinding);
+                            Binding thisConditionalBGBinding = new Binding();
+                            thisConditionalBGBinding.Source = thisTemplate;
+                            thisConditionalBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
+                            thisConditionalBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
+                            thisConditionalBGBinding.Path = new PropertyPath("Background");
+                            thisCanvasFEF.SetBinding(Canvas.BackgroundProperty, thisConditionalBGBinding);
 
                             foreach (QTPControl thisControlChild in thisTemplate.QTPControls)
                             {
@@ -1286,12 +1286,12 @@ namespace VelviTecPro
                             thisCanvasFEF.SetValue(FrameworkElement.WidthProperty, (double)thisTemplate.Columns * 100);
                             thisCanvasFEF.SetValue(FrameworkElement.HeightProperty, (double)thisTemplate.Rows * 100);
 
-                            Binding thisEvenRowBGBinding = new Binding();
-                            thisEvenRowBGBinding.Source = thisTemplate;
-                            thisEvenRowBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
-                            thisEvenRowBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-                            thisEvenRowBGBinding.Path = new PropertyPath("Background");
-                            thisCanvasFEF.SetBinding(Canvas.BackgroundProperty, thisEvenRowBGBinding);
+                            Binding thisConditionalBGBinding = new Binding();
+                            thisConditionalBGBinding.Source = thisTemplate;
+                            thisConditionalBGBinding.Converter = new QTPColorConverter(GetMediaFolder());
+                            thisConditionalBGBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
+                            thisConditionalBGBinding.Path = new PropertyPath("Background");
+                            thisCanvasFEF.SetBinding(Canvas.BackgroundProperty, thisConditionalBGBinding);
 
                             foreach (QTPControl thisControlChild in thisTemplate.QTPControls)
                             {
