@@ -1210,23 +1210,23 @@ namespace VelviTecPro
 
                 // This factory is replaced in both branches below. Only the tile panel chosen by
                 // Orientation is used.
-                FrameworkElementFactory thisMyVirtualizingStackPanel = new FrameworkElementFactory(typeof(VirtualizingTilePanel));
+                FrameworkElementFactory thisMyVirtualizingTilePanel = new FrameworkElementFactory(typeof(VirtualizingTilePanel));
                 if (thisControl.Orientation.ToUpper() == "HORIZONTAL")
                 {
-                    thisMyVirtualizingStackPanel = new FrameworkElementFactory(typeof(HorizontalVirtualizingTilePanel));
+                    thisMyVirtualizingTilePanel = new FrameworkElementFactory(typeof(HorizontalVirtualizingTilePanel));
                     // Tiles get the template's size in the same 100-unit grid so that every item
                     // occupies one uniform cell.
-                    thisMyVirtualizingStackPanel.SetValue(HorizontalVirtualizingTilePanel.HorizontalChildWidthProperty, (double)thisQTPTemplate.Columns * 100);
-                    thisMyVirtualizingStackPanel.SetValue(HorizontalVirtualizingTilePanel.HorizontalChildHeightProperty, (double)thisQTPTemplate.Rows * 100);
+                    thisMyVirtualizingTilePanel.SetValue(HorizontalVirtualizingTilePanel.HorizontalChildWidthProperty, (double)thisQTPTemplate.Columns * 100);
+                    thisMyVirtualizingTilePanel.SetValue(HorizontalVirtualizingTilePanel.HorizontalChildHeightProperty, (double)thisQTPTemplate.Rows * 100);
                 }
                 else
                 {
-                    thisMyVirtualizingStackPanel = new FrameworkElementFactory(typeof(VirtualizingTilePanel));
-                    thisMyVirtualizingStackPanel.SetValue(VirtualizingTilePanel.ChildWidthProperty, (double)thisQTPTemplate.Columns * 100);
-                    thisMyVirtualizingStackPanel.SetValue(VirtualizingTilePanel.ChildHeightProperty, (double)thisQTPTemplate.Rows * 100);
+                    thisMyVirtualizingTilePanel = new FrameworkElementFactory(typeof(VirtualizingTilePanel));
+                    thisMyVirtualizingTilePanel.SetValue(VirtualizingTilePanel.ChildWidthProperty, (double)thisQTPTemplate.Columns * 100);
+                    thisMyVirtualizingTilePanel.SetValue(VirtualizingTilePanel.ChildHeightProperty, (double)thisQTPTemplate.Rows * 100);
                 }
 
-                thisMyItemsPanelTemplate.VisualTree = thisMyVirtualizingStackPanel;
+                thisMyItemsPanelTemplate.VisualTree = thisMyVirtualizingTilePanel;
 
                 thisCC.ItemsPanel = thisMyItemsPanelTemplate;
 
