@@ -45,8 +45,8 @@ namespace VelviTecPro
             AniScrollViewer TargetListBoxScrollViewer = this.FindVisualChild<AniScrollViewer>(TargetListBox);
             var scrollDuration = 0.0;
 
-            double TestTarshHeight = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableHeight : SourceControl.ItemHeight;
-            double TestTarshWidth = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableWidth : SourceControl.ItemWidth;
+            double VerticalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableHeight : SourceControl.ItemHeight;
+            double HorizontalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableWidth : SourceControl.ItemWidth;
 
             double tItemHeight = SourceControl.ItemHeight;
             double tItemWidth = SourceControl.ItemWidth;
@@ -59,12 +59,12 @@ namespace VelviTecPro
                 TargetListBoxScrollViewer.UpdateLayout();
                 if (SourceControl.Orientation == "Horizontal")
                 {
-                    double StepWidth = TestTarshWidth / SourceControl.ItemWidth;
-                    scrollDuration = StepWidth * (double)SourceControl.ScrollDelay;
+                    double StepCount = HorizontalDistance / SourceControl.ItemWidth;
+                    scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
                 else
                 {
-                    double StepCount = TestTarshHeight / SourceControl.ItemHeight;
+                    double StepCount = VerticalDistance / SourceControl.ItemHeight;
                     scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
             }
@@ -331,8 +331,8 @@ namespace VelviTecPro
             AniScrollViewer TargetListBoxScrollViewer = this.FindVisualChild<AniScrollViewer>(TargetListBox);
             var scrollDuration = 0.0;
 
-            double TestTarshHeight = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableHeight : SourceControl.ItemHeight;
-            double TestTarshWidth = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableWidth : SourceControl.ItemWidth;
+            double VerticalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableHeight : SourceControl.ItemHeight;
+            double HorizontalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableWidth : SourceControl.ItemWidth;
 
             // Both end flags are taken before any UpdateLayout call below, so they reflect the
             // layout at entry.
@@ -344,12 +344,12 @@ namespace VelviTecPro
                 TargetListBoxScrollViewer.UpdateLayout();
                 if (SourceControl.Orientation == "Horizontal")
                 {
-                    double StepWidth = TestTarshWidth / SourceControl.ItemWidth;
-                    scrollDuration = StepWidth * (double)SourceControl.ScrollDelay;
+                    double StepCount = HorizontalDistance / SourceControl.ItemWidth;
+                    scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
                 else
                 {
-                    double StepCount = TestTarshHeight / SourceControl.ItemHeight;
+                    double StepCount = VerticalDistance / SourceControl.ItemHeight;
                     scrollDuration = StepCount * (double)SourceControl.ScrollDelay;
                 }
             }
@@ -417,8 +417,8 @@ namespace VelviTecPro
             {
                 verticalAnimation.From = TargetListBoxScrollViewer.VerticalOffset;
                 TargetListBoxScrollViewer.UpdateLayout();
-                // In non-paged mode TestTarshHeight equals ItemHeight, so this advances one item.
-                verticalAnimation.To = TargetListBoxScrollViewer.VerticalOffset + TestTarshHeight;
+                // In non-paged mode VerticalDistance equals ItemHeight, so this advances one item.
+                verticalAnimation.To = TargetListBoxScrollViewer.VerticalOffset + VerticalDistance;
             }
             verticalAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(scrollDuration));
 
@@ -495,7 +495,7 @@ namespace VelviTecPro
                 else
                 {
                     horizontalAnimation.From = TargetListBoxScrollViewer.HorizontalOffset;
-                    horizontalAnimation.To = TargetListBoxScrollViewer.HorizontalOffset + TestTarshWidth;
+                    horizontalAnimation.To = TargetListBoxScrollViewer.HorizontalOffset + HorizontalDistance;
                 }
             }
             horizontalAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(scrollDuration));
