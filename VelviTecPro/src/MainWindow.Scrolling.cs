@@ -48,8 +48,8 @@ namespace VelviTecPro
             double VerticalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableHeight : SourceControl.ItemHeight;
             double HorizontalDistance = SourceControl.PagedScrolling ? TargetListBoxScrollViewer.ScrollableWidth : SourceControl.ItemWidth;
 
-            double tItemHeight = SourceControl.ItemHeight;
-            double tItemWidth = SourceControl.ItemWidth;
+            double itemHeight = SourceControl.ItemHeight;
+            double itemWidth = SourceControl.ItemWidth;
 
             // Per-item speed scales the duration by the number of steps. For example,
             // ScrollableHeight 600, ItemHeight 100 and ScrollDelay 500 give 6 steps and 3000 ms.
@@ -72,9 +72,6 @@ namespace VelviTecPro
             {
                 scrollDuration = (double)SourceControl.ScrollDelay;
             }
-
-            double itemWidth = tItemWidth;
-            double itemHeight = tItemHeight;
 
             // Create a storyboard to contain the animation.
             Storyboard sb = new Storyboard();
@@ -446,14 +443,14 @@ namespace VelviTecPro
                 }
             }
 
-            double itemWidth1 = SourceControl.ItemWidth;
+            double itemWidth = SourceControl.ItemWidth;
             DoubleAnimation horizontalAnimation = new DoubleAnimation();
             if (SourceControl.PagedScrolling)
             {
                 if (SourceControl.IsScrollHReversed)
                 {
                     horizontalAnimation.From = TargetListBoxScrollViewer.HorizontalOffset;
-                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset - (itemWidth1 * (double)SourceControl.ScrollCount));
+                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset - (itemWidth * (double)SourceControl.ScrollCount));
                     horizontalAnimation.AccelerationRatio = 0.3;
                     horizontalAnimation.DecelerationRatio = 0.2;
                 }
@@ -465,7 +462,7 @@ namespace VelviTecPro
                 else
                 {
                     horizontalAnimation.From = TargetListBoxScrollViewer.HorizontalOffset;
-                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset + (itemWidth1 * (double)SourceControl.ScrollCount));
+                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset + (itemWidth * (double)SourceControl.ScrollCount));
                     horizontalAnimation.AccelerationRatio = 0.3;
                     horizontalAnimation.DecelerationRatio = 0.2;
                 }
@@ -506,12 +503,12 @@ namespace VelviTecPro
                 {
                     SourceControl.IsScrollHReversed = true;
                     horizontalAnimation.From = TargetListBoxScrollViewer.HorizontalOffset;
-                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset - (itemWidth1 * (double)SourceControl.ScrollCount));
+                    horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset - (itemWidth * (double)SourceControl.ScrollCount));
                 }
                 else
                 {
                     horizontalAnimation.From = (0 - TargetListBoxScrollViewer.ViewportWidth);
-                    horizontalAnimation.To = (0 - TargetListBoxScrollViewer.ViewportWidth + (itemWidth1 * (double)SourceControl.ScrollCount));
+                    horizontalAnimation.To = (0 - TargetListBoxScrollViewer.ViewportWidth + (itemWidth * (double)SourceControl.ScrollCount));
                 }
 
             }
@@ -519,7 +516,7 @@ namespace VelviTecPro
             {
                 SourceControl.IsScrollHReversed = false;
                 horizontalAnimation.From = TargetListBoxScrollViewer.HorizontalOffset;
-                horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset + (itemWidth1 * (double)SourceControl.ScrollCount));
+                horizontalAnimation.To = (TargetListBoxScrollViewer.HorizontalOffset + (itemWidth * (double)SourceControl.ScrollCount));
             }
 
             sb.SetValue(FrameworkElement.TagProperty, TargetListBox.Tag.ToString());
