@@ -608,7 +608,7 @@ namespace VelviTecPro
                     // AutoScroll chain for them.
                     if (TargetListBox.Items.Count >= 2)
                     {
-                        AniScrollViewer TargetListBoxScrollViewer = this.FindVisualChild<AniScrollViewer>((ListBox)thisFE);
+                        AniScrollViewer TargetListBoxScrollViewer = this.FindVisualChild<AniScrollViewer>(TargetListBox);
                         if (TargetListBoxScrollViewer == null)
                         {
                             // Returning here also skips any remaining elements with the same name.
@@ -618,7 +618,7 @@ namespace VelviTecPro
                         // The maximum offsets are passed as x and y, but ScrollToPosition does not
                         // read x or y. The next step depends only on the viewer's current offsets
                         // and the control's flags.
-                        ScrollToPosition(TargetListBoxScrollViewer.ExtentWidth - TargetListBoxScrollViewer.ViewportWidth, TargetListBoxScrollViewer.ExtentHeight - TargetListBoxScrollViewer.ViewportHeight, (ListBox)thisFE, SourceControl);
+                        ScrollToPosition(TargetListBoxScrollViewer.ExtentWidth - TargetListBoxScrollViewer.ViewportWidth, TargetListBoxScrollViewer.ExtentHeight - TargetListBoxScrollViewer.ViewportHeight, TargetListBox, SourceControl);
                     }
                 }
             }
