@@ -578,8 +578,8 @@ namespace VelviTecPro
             {
                 MyStopStoryBoard.Stop();
                 object TagData = MyStopStoryBoard.GetValue(FrameworkElement.TagProperty);
-                Storyboard NewSB = (Storyboard)this.TryFindResource(TagData.ToString());
-                if (NewSB != null)
+                Storyboard StoredSB = (Storyboard)this.TryFindResource(TagData.ToString());
+                if (StoredSB != null)
                 {
                     // Removing the stored storyboard frees its tag key, so the next
                     // ScrollToPosition call can store its own under the same key.
