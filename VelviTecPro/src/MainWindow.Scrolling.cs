@@ -763,20 +763,20 @@ namespace VelviTecPro
             GetLastInputInfo(ref lastInPut);
 
             // This tick count comes from the WMI boot time, not Environment.TickCount.
-            uint CurrentTickCount = (uint)MyGetTicksSinceBoot();
-            uint LInputInfo = lastInPut.dwTime;
+            uint CurrentTickCount = (uint)GetTicksSinceBoot();
+            uint LastInputTickCount = lastInPut.dwTime;
             // If last input appears later than the computed tick count, 0 is returned so the
             // unsigned subtraction cannot wrap to a huge idle time.
-            if (CurrentTickCount < LInputInfo)
+            if (CurrentTickCount < LastInputTickCount)
             {
                 return 0;
             }
             // The boot time is queried through WMI a second time here.
-            return (uint)MyGetTicksSinceBoot() - lastInPut.dwTime;
+            return (uint)GetTicksSinceBoot() - lastInPut.dwTime;
         }
 
         // Time since last boot
-        public static Int64 MyGetTicksSinceBoot()
+        public static Int64 GetTicksSinceBoot()
         {
             DateTime LastBootUpTime = DateTime.Now;
             //this is the WMI query text
