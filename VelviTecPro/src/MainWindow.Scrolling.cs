@@ -701,14 +701,13 @@ namespace VelviTecPro
                 int interval = VelviTecPro.Properties.Settings.Default.IdleTime * 1000;
 
                 // time since the idle macros last ran
-                DateTime now = DateTime.Now;
-                var tsEstimate = now.Subtract(LastIdle);
+                var sinceLastIdle = DateTime.Now.Subtract(LastIdle);
 
                 #region Idle Test - IF count down to 0, then execute "Idle" macros (if applicable)
                 // Two gates apply: the system must have been idle for the interval, and the macros
                 // must not have run within the last interval. While idle, they therefore run at
                 // most once per interval. For example, IdleTime 60 gives 60000 ms.
-                if (dwIdleTime >= interval && QTPIdleMacros != null && QTPIdleMacros.Count > 0 && tsEstimate.TotalSeconds * 1000 >= interval)
+                if (dwIdleTime >= interval && QTPIdleMacros != null && QTPIdleMacros.Count > 0 && sinceLastIdle.TotalSeconds * 1000 >= interval)
                 {
 
                     // LastIdle is stamped before the macros run, so the next interval is measured
