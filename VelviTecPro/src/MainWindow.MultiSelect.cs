@@ -74,15 +74,15 @@ namespace VelviTecPro
             }
 
             FrameworkElement feSender = sender as FrameworkElement;
-            // The sender's Tag holds "windowGuid;controlGuid", for example "w1;c7".
-            string[] temp = feSender.Tag.ToString().Split(';');
-            string windowGuid = temp[0];
-            string ctrlGuid = temp[1];
+            // The sender's Tag holds "windowTagId;thisControlId", for example "1;7".
+            string[] tagsplit = feSender.Tag.ToString().Split(';');
+            string windowTagId = tagsplit[0];
+            string thisControlId = tagsplit[1];
 
             QTPWindow qTPWindow = null;
             // The main window is checked first, then its owned windows. Owned windows with no Tag
             // never match.
-            if (MainApp.Tag.ToString() == windowGuid)
+            if (MainApp.Tag.ToString() == windowTagId)
             {
                 qTPWindow = MainApp as QTPWindow;
             }
@@ -90,7 +90,7 @@ namespace VelviTecPro
             {
                 foreach (QTPWindow window in MainApp.OwnedWindows)
                 {
-                    if (window.Tag != null && window.Tag.ToString() == windowGuid)
+                    if (window.Tag != null && window.Tag.ToString() == windowTagId)
                     {
                         qTPWindow = window as QTPWindow;
                     }
@@ -103,7 +103,7 @@ namespace VelviTecPro
                 return;
             }
 
-            QTPControl qTPControl = FindQTPControlById(qTPWindow.QTPTemplate.QTPControls, ctrlGuid);
+            QTPControl qTPControl = FindQTPControlById(qTPWindow.QTPTemplate.QTPControls, thisControlId);
             if (qTPControl == null)
             {
                 ShowMessage("Could not Find Target Control");
@@ -172,7 +172,7 @@ namespace VelviTecPro
                             {
                                 List<QTPMacroAction> myMacroActions = new List<QTPMacroAction>();
                                 myMacroActions.Add(myMacroAction);
-                                RunActions(myMacroActions, windowGuid, ctrlGuid);
+                                RunActions(myMacroActions, windowTagId, thisControlId);
                             }
                         }
                     }
