@@ -84,7 +84,7 @@ namespace VelviTecPro
             // never match.
             if (MainApp.Tag.ToString() == windowTagId)
             {
-                qTPWindow = MainApp as QTPWindow;
+                qTPWindow = MainApp;
             }
             else
             {
@@ -92,7 +92,7 @@ namespace VelviTecPro
                 {
                     if (window.Tag != null && window.Tag.ToString() == windowTagId)
                     {
-                        qTPWindow = window as QTPWindow;
+                        qTPWindow = window;
                     }
                 }
             }
