@@ -153,12 +153,12 @@ namespace VelviTecPro
                                     // covers both literal addresses and placeholders that resolve
                                     // to several addresses. Each address gets its own connect and
                                     // send of the same single action.
-                                    List<string> dataList = this.ConvertSourceControl(macroAction.RemoteIP);
-                                    if (dataList != null && dataList.Count > 0)
+                                    List<string> remoteIPs = this.ConvertSourceControl(macroAction.RemoteIP);
+                                    if (remoteIPs != null && remoteIPs.Count > 0)
                                     {
-                                        foreach (string data in dataList)
+                                        foreach (string remoteIP in remoteIPs)
                                         {
-                                            ConnectToServer(data, macroAction.RemotePort);
+                                            ConnectToServer(remoteIP, macroAction.RemotePort);
                                             SendMessageToServer(MacroList, true);
                                         }
 
@@ -359,16 +359,16 @@ namespace VelviTecPro
 
                                     // Substitution above applies only to remote actions. Local
                                     // actions below run with their parameters as defined.
-                                    List<string> dataList = this.ConvertSourceControl(macroAction.RemoteIP);
-                                    if (dataList != null && dataList.Count > 0)
+                                    List<string> remoteIPs = this.ConvertSourceControl(macroAction.RemoteIP);
+                                    if (remoteIPs != null && remoteIPs.Count > 0)
                                     {
-                                        foreach (string data in dataList)
+                                        foreach (string remoteIP in remoteIPs)
                                         {
-                                            if (data != null)
+                                            if (remoteIP != null)
                                             {
-                                                if (data != "")
+                                                if (remoteIP != "")
                                                 {
-                                                    ConnectToServer(data, macroAction.RemotePort);
+                                                    ConnectToServer(remoteIP, macroAction.RemotePort);
                                                     SendMessageToServer(MacroList, true);
                                                 }
                                             }
