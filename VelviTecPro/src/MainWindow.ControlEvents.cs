@@ -742,7 +742,7 @@ namespace VelviTecPro
                                     }
                                     if (tString != null && tString != "")
                                     {
-                                        result.Add(string.Format(tString, propdp.GetValue(qtallDataPort, null)).ToString());
+                                        result.Add(string.Format(tString, propdp.GetValue(qtallDataPort, null)));
                                     }
                                     else
                                     {
