@@ -532,37 +532,37 @@ namespace VelviTecPro
             ctxTrayMenu.Items.Add(tsSep3);
 
             // 4
-            Forms.ToolStripMenuItem ctxnew = new Forms.ToolStripMenuItem();
-            ctxnew.Text = "Start Server";
-            ctxnew.ToolTipText = "Start Accepting Connections";
-            ctxnew.Click += new EventHandler(mnuStartServer_Click);
-            ctxTrayMenu.Items.Add(ctxnew);
+            Forms.ToolStripMenuItem mnuStartServer = new Forms.ToolStripMenuItem();
+            mnuStartServer.Text = "Start Server";
+            mnuStartServer.ToolTipText = "Start Accepting Connections";
+            mnuStartServer.Click += new EventHandler(mnuStartServer_Click);
+            ctxTrayMenu.Items.Add(mnuStartServer);
 
             // 5
-            Forms.ToolStripMenuItem ctxnew2 = new Forms.ToolStripMenuItem();
-            ctxnew2.Text = "Stop Server";
-            ctxnew2.ToolTipText = "Stop Accepting Connections";
-            ctxnew2.Click += new EventHandler(mnuStopServer_Click);
-            ctxTrayMenu.Items.Add(ctxnew2);
+            Forms.ToolStripMenuItem mnuStopServer = new Forms.ToolStripMenuItem();
+            mnuStopServer.Text = "Stop Server";
+            mnuStopServer.ToolTipText = "Stop Accepting Connections";
+            mnuStopServer.Click += new EventHandler(mnuStopServer_Click);
+            ctxTrayMenu.Items.Add(mnuStopServer);
 
             // 7 - Separator
             Forms.ToolStripSeparator tsSep2 = new Forms.ToolStripSeparator();
             ctxTrayMenu.Items.Add(tsSep2);
 
             // 12
-            Forms.ToolStripMenuItem ctxnew4 = new Forms.ToolStripMenuItem();
-            ctxnew4.Text = "Properties";
-            ctxnew4.ToolTipText = "Properties";
-            ctxnew4.Click += new EventHandler(mnuProperties_Click);
-            ctxnew4.Image = System.Drawing.Image.FromStream(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/VelviTecPro;component/Icons/TemplateProperties32x32.png")).Stream);
-            ctxTrayMenu.Items.Add(ctxnew4);
+            Forms.ToolStripMenuItem mnuProperties = new Forms.ToolStripMenuItem();
+            mnuProperties.Text = "Properties";
+            mnuProperties.ToolTipText = "Properties";
+            mnuProperties.Click += new EventHandler(mnuProperties_Click);
+            mnuProperties.Image = System.Drawing.Image.FromStream(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/VelviTecPro;component/Icons/TemplateProperties32x32.png")).Stream);
+            ctxTrayMenu.Items.Add(mnuProperties);
 
             // 13
-            Forms.ToolStripMenuItem ctxnew5 = new Forms.ToolStripMenuItem();
-            ctxnew5.Text = "About";
-            ctxnew5.ToolTipText = "About";
-            ctxnew5.Click += new EventHandler(mnuAbout_Click);
-            ctxTrayMenu.Items.Add(ctxnew5);
+            Forms.ToolStripMenuItem mnuAbout = new Forms.ToolStripMenuItem();
+            mnuAbout.Text = "About";
+            mnuAbout.ToolTipText = "About";
+            mnuAbout.Click += new EventHandler(mnuAbout_Click);
+            ctxTrayMenu.Items.Add(mnuAbout);
 
             // 16
             mnuExit = new Forms.ToolStripMenuItem();
